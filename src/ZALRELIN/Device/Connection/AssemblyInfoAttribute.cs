@@ -1,0 +1,11 @@
+namespace ZALRELIN.Device.Connection
+{
+	using System;
+
+	internal class AssemblyInfoAttribute : Attribute
+	{
+		public AssemblyInfoAttribute(string str)
+		{
+		}
+	}
+}
