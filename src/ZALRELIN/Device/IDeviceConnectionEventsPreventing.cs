@@ -39,40 +39,4 @@ namespace ZALRELIN.Device
         /// </summary>
         event EventHandler PreventingEventsChanged;
     }
-
-    /// <summary>
-    /// Flag values. Combine them with | and pass the result to BeginPreventEvents or
-    /// CheckIsPreventingEvents.
-    /// </summary>
-    [Flags]
-    public enum PreventingEvents
-    {
-        None                   = 0,
-        Shutdowning            = 1,
-        Connecting             = 2,
-        FinalConnection        = 4,
-        UsbPlugging            = 8,
-        UsbLosted              = 0x10,
-        /// <summary>
-        /// 0x20 has no name, so a raw value with that bit set prints as a number.
-        /// </summary>
-        Disposing              = 0x40,
-        WiFiPlugged            = 0x80,
-        WiFiLosting            = 0x100,
-        WiFiLosted             = 0x200,
-        MobileSwitchMode       = 0x400,
-        MobileDeviceConnecting = 0x800,
-        MobileDeviceConnected  = 0x1000,
-
-        /// <summary>
-        /// All is 0x2DF. It omits WiFiLosting and the three mobile flags.
-        /// </summary>
-        All                    = Shutdowning | UsbPlugging | UsbLosted | Connecting | FinalConnection | WiFiPlugged | WiFiLosted | Disposing,
-        /// <summary>
-        /// AllConnect is 0x1EDF: All plus MobileSwitchMode, MobileDeviceConnecting and
-        /// MobileDeviceConnected, still without WiFiLosting. It is the default for
-        /// BeginPreventEvents.
-        /// </summary>
-        AllConnect             = Shutdowning | UsbPlugging | UsbLosted | Connecting | FinalConnection | WiFiLosted | WiFiPlugged | Disposing | MobileSwitchMode | MobileDeviceConnecting | MobileDeviceConnected,
-    }
 }

@@ -111,10 +111,10 @@ namespace ZALRELIN.Device
         }
 
         public MobileFileCreateException(string path)
-            : this(string.Format("Could not create file '{0}'.", path), (int)MobileFileErrorCode.CreateFail) { }
+            : this(string.Format("Could not create file '{0}'.", path), (int)MobileFileErrorCode.FileCreate) { }
 
         public MobileFileCreateException()
-            : this("Could not create file", (int)MobileFileErrorCode.CreateFail) { }
+            : this("Could not create file", (int)MobileFileErrorCode.FileCreate) { }
     }
 
     public class MobileFileTooLargeException : MobileIOException

@@ -1,4 +1,5 @@
 using System;
+using ZALRELIN.Device.Info;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Connection;
 

@@ -1,15 +1,7 @@
 using System;
 using System.ComponentModel.Design;
 using System.Net.Sockets;
-using System.Windows.Forms;
-using ZALRELIN.Device.DriverManager;
-using ZALRELIN.Device.Updater;
-using ZALRELIN.Management;
-using ZALRELIN.Management.Update;
-using ZALRELIN.Management.Update.Shared;
-using ZALRELIN.Management.Update.Shared.States;
-using ZALRELIN.Management.Update.StateMachine.States;
-using ZALRELIN.Utilities;
+using ZALRELIN.Device.Info;
 
 namespace ZALRELIN.Device.Connection
 {
@@ -870,6 +862,11 @@ namespace ZALRELIN.Device.Connection
             {
                 Status = DeviceConnectionStatus.Offline;
             }
+            SyncCompletedHandler handler = ConnectCompleted;
+            if (handler != null)
+            {
+                handler(this, e);
+            }
         }
 
         /// <summary>
@@ -955,6 +952,11 @@ namespace ZALRELIN.Device.Connection
         /// TCP监听状态时发生变化的事件
         /// </summary>
         public event EventHandler TcpListenChanged;
+
+        /// <summary>
+        /// 连接任务完成的事件
+        /// </summary>
+        public event SyncCompletedHandler ConnectCompleted;
 
         /// <summary>
         /// 触发监听更改TCP事件
@@ -1148,7 +1150,7 @@ namespace ZALRELIN.Device.Connection
         /// <returns>任务是否正确完成</returns>
         protected Boolean OnFinalConnection(IAsyncTaskExecution task, Object userState)
         {
-            DeviceConnectionEventArgs e = new DeviceConnectionEventArgs(task, Status, userState);
+            DeviceConnectionEventArgs e = new DeviceConnectionEventArgs(task, Status, (DeviceConnectionToStatus)userState);
             OnFinalConnection(e);
             // The handlers decide the final status through the event arguments. Their value is
             // stored back before the result is computed.
@@ -1362,6 +1364,48 @@ namespace ZALRELIN.Device.Connection
         public Boolean IsLosted
         {
             get { return isLosted; }
+        }
+
+        /// <summary>
+        /// 是否正在执行连接任务
+        /// </summary>
+        public Boolean IsConnecting
+        {
+            get { return connectingTask != null; }
+        }
+
+        /// <summary>
+        /// 读取传输速率，基类不测量传输
+        /// </summary>
+        double IDeviceConnection.ReadTransferRate
+        {
+            get { return 0; }
+        }
+
+        /// <summary>
+        /// 写入传输速率，基类不测量传输
+        /// </summary>
+        double IDeviceConnection.WriteTransferRate
+        {
+            get { return 0; }
+        }
+
+        /// <summary>
+        /// 等待设备准备好，等待时不处理窗口消息
+        /// </summary>
+        IAsyncTask IDeviceConnection.WaitReady(WaitReadyState expectStatus, IntPtr wndOwner, ConnectionOptions options,
+            SyncCompletedHandler completed, Object userState)
+        {
+            return WaitReady(expectStatus, options, completed, userState);
+        }
+
+        /// <summary>
+        /// 等待设备重新到达，即等待设备存在
+        /// </summary>
+        IAsyncTask IDeviceConnection.WaitReArrival(ExpectTaskState expectState, Predicate<IDeviceNodeInfo> matchProc,
+            SyncCompletedHandler completed, Object userState)
+        {
+            return WaitReady(WaitReadyState.Exists, ConnectionOptions.None, completed, userState);
         }
 
         #endregion

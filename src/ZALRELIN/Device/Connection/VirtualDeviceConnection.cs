@@ -1,4 +1,5 @@
 using System;
+using ZALRELIN.Device.Info;
 
 namespace ZALRELIN.Device.Connection
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
-using System.Reflection.Extended;
 
 namespace ZALRELIN.Device.Connection
 {
