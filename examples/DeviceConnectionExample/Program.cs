@@ -77,6 +77,9 @@ namespace DeviceConnectionExample
             Wait("StopTcpListen", connection.StopTcpListen(null, null));
 
             connection.Dispose();
+
+            Section("Driver database");
+            DriverDatabaseDemo.Run();
             return 0;
         }
 

@@ -10,6 +10,8 @@ namespace ZALRELIN.Device.Connection {
     using System.Text.RegularExpressions;
     using System.Threading;
     using System.Globalization;
+    using ZALRELIN.Common;
+    using ZALRELIN.Device.Info;
     using ZALRELIN.Device.Interop;
     using System.Net;
 
@@ -35,7 +37,7 @@ namespace ZALRELIN.Device.Connection {
             int vid = deviceInfo.DeviceNode.VID;
             int pid = deviceInfo.DeviceNode.PID;
 
-            switch (deviceInfo.OSPlatform) {
+            switch ((AndroidOSPlatform)deviceInfo.OSPlatform) {
                 case AndroidOSPlatform.Android:
                 case AndroidOSPlatform.UnKnown:
                     return GenProcessAndroidDriver(deviceInfo, prepareStatus);
@@ -50,7 +52,7 @@ namespace ZALRELIN.Device.Connection {
             string id = deviceInfo.Id;
             int vid = deviceInfo.DeviceNode.VID;
             int pid = deviceInfo.DeviceNode.PID;
-            AndroidOSPlatform  os = deviceInfo.OSPlatform;
+            AndroidOSPlatform  os = (AndroidOSPlatform)deviceInfo.OSPlatform;
 
             string archiveFileName = driverArchiveFileName;
             string promotedDriverPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Syromex.Forms.SimpleApplication.ExecutablePath),
@@ -89,7 +91,7 @@ namespace ZALRELIN.Device.Connection {
             string id = deviceInfo.Id;
             int vid = deviceInfo.DeviceNode.VID;
             int pid = deviceInfo.DeviceNode.PID;
-            AndroidOSPlatform os = deviceInfo.OSPlatform;
+            AndroidOSPlatform os = (AndroidOSPlatform)deviceInfo.OSPlatform;
 
             string promotedDriverPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Syromex.Forms.SimpleApplication.ExecutablePath),
                 @"Drivers\driver_ios.inf");
@@ -111,7 +113,7 @@ namespace ZALRELIN.Device.Connection {
                 bool needModifyDeviceNode = deviceInfo.DeviceNode.IsCompatible(0, 0, 0);
                 string parameters;
 
-                if (needModifyDeviceNode && !Common.OSUtils.IsVistaOrUp && deviceInfo.DeviceNode.Status != DeviceNodeStatus.Ok) {
+                if (needModifyDeviceNode && !Common.OSUtils.IsVistaOrUp && deviceInfo.DeviceNode.Status != DeviceNodeStatus.OK) {
                     if (Common.OSUtils.OSBits == Common.OSBits.Bits64) {
                         parameters = "/m64 usbaapl64.inf \"Apple Mobile Device USB driver\" \"Apple Mobile Device USB Composite Device\"";
                     } else {
@@ -190,11 +192,11 @@ namespace ZALRELIN.Device.Connection {
 
                 if (Common.OSUtils.IsWindowsXPOrUp) {
                     DriverSetupStep comStep = new DriverSetupStep(0, steps.Count, "InfDefaultInstall.exe", String.Empty, false, false, forceInstallDriver, false);
-                    comStep.ForceInstall = deviceInfo.ExpectInterfaceStatus == DeviceNodeStatus.Ok;
+                    comStep.ForceInstall = deviceInfo.ExpectInterfaceStatus == DeviceNodeStatus.OK;
                     steps.Add(comStep);
                 } else {
                     DriverSetupStep comStep = new DriverSetupStep(0, steps.Count, "InstallUsbDriver.exe", String.Empty, false, false, forceInstallDriver, false);
-                    comStep.ForceInstall = deviceInfo.ExpectInterfaceStatus == DeviceNodeStatus.Ok;
+                    comStep.ForceInstall = deviceInfo.ExpectInterfaceStatus == DeviceNodeStatus.OK;
                     steps.Add(comStep);
                 }
 
@@ -385,7 +387,7 @@ namespace ZALRELIN.Device.Connection {
                                         DriverDBPlatform aos = (DriverDBPlatform)row["AndroidOSPlatform"];
                                         if ((int)aos != 0) {
                                             USBDeviceBaseInfo info = new USBDeviceBaseInfo(devinfo, displayName, row["Manufacturer"].ToString(),
-                                                smallicon, row["Model"].ToString(), ConvertFromDriverDBPlatform(aos), largeicon, row["OtherInfo"].ToString(), false);
+                                                smallicon, row["ModelId"].ToString(), ConvertFromDriverDBPlatform(aos), largeicon, row["OtherInfo"].ToString(), false);
                                             if (String.IsNullOrEmpty(info.FriendlyName)) {
                                                 if (historyTable.Columns.Contains("CommonName")) {
                                                     info.FriendlyName = row["CommonName"].ToString();
@@ -556,8 +558,7 @@ namespace ZALRELIN.Device.Connection {
                 Configuration.BaseConfig.Instance.Drivers.PassWord, false)) {
                 try {
                     if (!helper.Exists) {
-                        String sql = "create table device_history (Device_IID ntext PRIMARY KEY NOT NULL ON CONFLICT ROLLBACK, Manufacturer ntext, CommonName ntext,"
-                        + "ModelId ntext, AndroidOSPlatform int default 0, large_icon ntext, small_icon ntext, OtherInfo ntext, device_display_name ntext, last_update_time datetime default CURRENT_TIMESTAMP)";
+                        String sql = ReadSchema("DeviceHistory.sql");
                         int result = helper.ExecuteNonQuery(sql);
 
                         Configuration.BaseConfig.Instance.Drivers.HistoryTableAltered = true;
@@ -566,6 +567,15 @@ namespace ZALRELIN.Device.Connection {
                 catch (Exception ex) {
                     Trace.WriteLine(ex.Message);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The SQL of a schema that ships with the library (Schema/*.sql).
+        /// </summary>
+        public static string ReadSchema(string name) {
+            using (StreamReader reader = new StreamReader(typeof(USBDriverManager).Assembly.GetManifestResourceStream(name))) {
+                return reader.ReadToEnd();
             }
         }
 
@@ -626,7 +636,7 @@ namespace ZALRELIN.Device.Connection {
                     try {
                         DataTable table = helper.ExecuteDataTable(sql, new SQLiteParameter("@dev_id", id.ToLower()));
                         if (table != null) {
-                            DataRow[] rows = table.Select(String.Format(CultureInfo.InvariantCulture, "OSPlatform = 0 AND device_iid ='{0}'", id.ToLower().Replace("'", "''")));
+                            DataRow[] rows = table.Select(String.Format(CultureInfo.InvariantCulture, "AndroidOSPlatform = 0 AND device_iid ='{0}'", id.ToLower().Replace("'", "''")));
                             return rows.Length > 0;
                         }
                     }
@@ -647,7 +657,7 @@ namespace ZALRELIN.Device.Connection {
 			string commonName=deviceInfo.Brand;
 			string modelid=deviceInfo.Model;
 			string displayName=deviceInfo.Alias;
-			AndroidOSPlatform platform=deviceInfo.OSPlatform;
+			AndroidOSPlatform platform=(AndroidOSPlatform)deviceInfo.OSPlatform;
 			string largeoicon=deviceInfo.LargeIcon;
 			string smallicon=deviceInfo.SmallIcon;
 			string devicedisplayname=deviceInfo.DisplayName;
@@ -747,7 +757,7 @@ namespace ZALRELIN.Device.Connection {
 
                 if (!String.IsNullOrEmpty(sVid)) {
                     if (!String.IsNullOrEmpty(sPid)) {
-                        UploadNewDeviceInfo(oldId, sVid, sPid, deviceInfo.Manufacturer, deviceInfo.Model, deviceInfo.OSPlatform);
+                        UploadNewDeviceInfo(oldId, sVid, sPid, deviceInfo.Manufacturer, deviceInfo.Model, (AndroidOSPlatform)deviceInfo.OSPlatform);
                     }
                 }
             }
@@ -809,7 +819,7 @@ namespace ZALRELIN.Device.Connection {
                     requestWriter.Write(@"vid={0}&pid={1}&iid={2}&classid={3}&subclassid={4}&protocolid={5}&manu={6}&model={7}&email={8}&remark={9}&platform={10}&displayname={11}&expectstatus={12}",
                         node.VID, node.PID, Uri.EscapeDataString(deviceInfo.PSN), devinfo.DeviceNode.ClassId, node.SubClassId, node.ProtocolId,
                         Uri.EscapeDataString(deviceInfo.Manufacturer), Uri.EscapeDataString(deviceInfo.Model), Uri.EscapeDataString(email), Uri.EscapeDataString(comment),
-                        (int)ConvertToDriverDBPlatform(deviceInfo.OSPlatform), Uri.EscapeDataString(String.Empty), Uri.EscapeDataString(devinfo.ExpectInterfaceStatus.ToString()));
+                        (int)ConvertToDriverDBPlatform((AndroidOSPlatform)deviceInfo.OSPlatform), Uri.EscapeDataString(String.Empty), Uri.EscapeDataString(devinfo.ExpectInterfaceStatus.ToString()));
                     requestWriter.Flush();
                 }
 

@@ -50,11 +50,13 @@ namespace ZALRELIN.Device.Info
         public string Id
         {
             get { return id; }
+            protected set { id = value; }
         }
 
         public string PSN
         {
             get { return psn; }
+            protected set { psn = value; }
         }
 
         public string OriginalPSN
