@@ -80,6 +80,9 @@ namespace DeviceConnectionExample
 
             Section("Driver database");
             DriverDatabaseDemo.Run();
+
+            Section("Connection data collection");
+            DataCollectionDemo.Run();
             return 0;
         }
 

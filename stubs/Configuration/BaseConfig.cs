@@ -21,6 +21,8 @@ namespace ZALRELIN.Configuration
 
         private readonly DriversConfig drivers = new DriversConfig();
 
+        private string dataCollectUrl = DefaultServerUrl + "collect/";
+
         public static BaseConfig Instance
         {
             get { return instance; }
@@ -38,6 +40,15 @@ namespace ZALRELIN.Configuration
         public DriversConfig Drivers
         {
             get { return drivers; }
+        }
+
+        /// <summary>
+        /// Where collected data and logs are submitted; the table or kind is added to it
+        /// </summary>
+        public string DataCollectUrl
+        {
+            get { return dataCollectUrl; }
+            set { dataCollectUrl = value; }
         }
     }
 

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using ZALRELIN.UI;
 using ZALRELIN.Common;
 using ZALRELIN.UI.DataCollectUtil;
-using WUL.Data;
 
 namespace ZALRELIN.Device.Connection
 {
@@ -390,7 +388,7 @@ namespace ZALRELIN.Device.Connection
         protected static string GetUDID(IUSBDeviceBaseInfo deviceInfo)
         {
             IDeviceNodeInfo nodeInfo = deviceInfo.DeviceNode;
-            return (deviceInfo.OSPlatform == OSPlatform.iOS || deviceInfo.OSPlatform == OSPlatform.iOS64) ? deviceInfo.PSN : string.Format("{0}_{1}_{2}", nodeInfo.VID, nodeInfo.SerialNumber, IPHelper.GetMACAddress());
+            return deviceInfo.OSPlatform == MobilePlatformID.iOS ? deviceInfo.PSN : string.Format("{0}_{1}_{2}", nodeInfo.VID, nodeInfo.SerialNumber, IPHelper.GetMACAddress());
             
         }
 
@@ -463,7 +461,7 @@ namespace ZALRELIN.Device.Connection
 
         /// <summary>
         /// The order of the branches matters. Online counts as a success, even if isCancel is set.
-        /// Cancel or None counts as a cancellation. Recovery and NeedAuth count as neither, and
+        /// Cancel or Unplug (the default status) counts as a cancellation. Recovery and NeedAuth count as neither, and
         /// m_connectResult keeps the value from the previous attempt.
         /// </summary>
         public void EndConnect(IUSBDeviceBaseInfo deviceInfo, DeviceConnectionStatus status, bool isCancel)
@@ -482,7 +480,7 @@ namespace ZALRELIN.Device.Connection
             {
                 OnSuccess(deviceInfo);                
             }
-            else if (isCancel || status == DeviceConnectionStatus.None)
+            else if (isCancel || status == DeviceConnectionStatus.Unplug)
             {
                 OnCancel(deviceInfo);
             }

@@ -123,9 +123,12 @@ namespace ZALRELIN.Device.Info
             get { return osPlatform; }
         }
 
+        /// <summary>
+        /// 0.0 while the version is not known
+        /// </summary>
         public Version OSVersion
         {
-            get { return null; }
+            get { return new Version(); }
         }
 
         public string SmallIcon

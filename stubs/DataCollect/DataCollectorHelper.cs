@@ -1,0 +1,53 @@
+// Stand-in for DataCollectorHelper of the maker's data-collection library, which can't be had
+// here: it sends records to the data-collection server that BaseConfig.DataCollectUrl names.
+using System;
+using System.Diagnostics;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using ZALRELIN.Configuration;
+
+namespace ZALRELIN.UI.DataCollectUtil
+{
+    public static class DataCollectorHelper
+    {
+        private static readonly HttpClient client = new HttpClient();
+
+        /// <summary>
+        /// Sends the record to the table in the background.
+        /// </summary>
+        public static void WAFCollectData(string tableId, CollectDataBase data)
+        {
+            string json = data.ToJson();
+            ThreadPool.QueueUserWorkItem(state => Post(tableId, json));
+        }
+
+        /// <summary>
+        /// Sends the record to the table now, as when the program exits.
+        /// </summary>
+        public static bool SubmitDataCollector(string tableId, CollectDataBase data)
+        {
+            return Post(tableId, data.ToJson());
+        }
+
+        /// <summary>
+        /// Posts the body to the path under the data-collection address; false when it fails.
+        /// </summary>
+        public static bool Post(string path, string body)
+        {
+            try
+            {
+                using (StringContent content = new StringContent(body, Encoding.UTF8, "application/json"))
+                {
+                    return client.PostAsync(BaseConfig.Instance.DataCollectUrl + path, content)
+                        .GetAwaiter().GetResult().IsSuccessStatusCode;
+                }
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine("DataCollectorHelper " + path + ": " + ex.Message);
+                return false;
+            }
+        }
+    }
+}
