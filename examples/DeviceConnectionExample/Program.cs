@@ -83,6 +83,9 @@ namespace DeviceConnectionExample
 
             Section("Connection data collection");
             DataCollectionDemo.Run();
+
+            Section("Driver installs");
+            DriverInstallDemo.Run();
             return 0;
         }
 

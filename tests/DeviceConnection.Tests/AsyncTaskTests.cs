@@ -76,13 +76,15 @@ namespace DeviceConnection.Tests
         {
             SingleAsyncTaskScheduler scheduler = new SingleAsyncTaskScheduler();
             ManualResetEventSlim release = new ManualResetEventSlim();
+            ManualResetEventSlim firstRunning = new ManualResetEventSlim();
             bool secondRanWhileFirstHeld = false;
-            AsyncTask first = new AsyncTask((t, s) => release.Wait(Timeout), null);
+            AsyncTask first = new AsyncTask((t, s) => { firstRunning.Set(); return release.Wait(Timeout); }, null);
             AsyncTask second = new AsyncTask((t, s) => { secondRanWhileFirstHeld = !release.IsSet; return true; }, null);
             Assert.True(scheduler.Add(first));
             Assert.True(scheduler.Add(second));
 
             first.Start();
+            Assert.True(firstRunning.Wait(Timeout));
             second.Start();
             Thread.Sleep(100);
             release.Set();

@@ -1,9 +1,9 @@
 using System;
 using ZALRELIN.Device.Driver;
-using ZALRELIN.Device.DBHelper;
 using ZALRELIN.Device.Connection.Config;
 using System.IO;
 using ZALRELIN.Utility;
+using DriverPlatform = ZALRELIN.Device.Connection.DriverDBPlatform;
 
 namespace ZALRELIN.Device.Connection
 {

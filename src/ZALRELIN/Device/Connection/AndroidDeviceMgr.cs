@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using System.Security.Permissions;
-using ZALRELIN.Device.DBHelper;
 using ZALRELIN.Device.Connection.Config;
 using ZALRELIN.Device.Driver;
 using ZALRELIN.Device.Connection.ToolTask;

@@ -160,6 +160,17 @@ namespace ZALRELIN.Device
             return done.Wait(millisecondsTimeout) && result;
         }
 
+        public AsyncTaskResult WaitResult(int millisecondsTimeout)
+        {
+            done.Wait(millisecondsTimeout);
+            return new AsyncTaskResult(ErrorCode);
+        }
+
+        /// <summary>
+        /// The error code the work reports, 0 for none
+        /// </summary>
+        protected int ErrorCode { get; set; }
+
         public void AddCompleteEvent(SyncCompletedHandler completed, object userState)
         {
             if (completed != null)

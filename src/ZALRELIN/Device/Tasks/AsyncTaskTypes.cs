@@ -136,6 +136,19 @@ namespace ZALRELIN.Device
     }
 
     /// <summary>
+    /// The outcome of a task: the error code its work set, 0 when it set none.
+    /// </summary>
+    public class AsyncTaskResult
+    {
+        public AsyncTaskResult(int errorCode)
+        {
+            ErrorCode = errorCode;
+        }
+
+        public int ErrorCode { get; private set; }
+    }
+
+    /// <summary>
     /// What a caller may hold of a task it started.
     /// </summary>
     public interface IAsyncTaskControl
@@ -154,6 +167,11 @@ namespace ZALRELIN.Device
         /// Blocks until the task is done and returns its result; false on timeout.
         /// </summary>
         bool WaitDone(int millisecondsTimeout);
+
+        /// <summary>
+        /// Blocks until the task is done, or the timeout has passed, and returns its error code.
+        /// </summary>
+        AsyncTaskResult WaitResult(int millisecondsTimeout);
     }
 
     public interface IAsyncTaskEvents
