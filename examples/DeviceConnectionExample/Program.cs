@@ -86,6 +86,9 @@ namespace DeviceConnectionExample
 
             Section("Driver installs");
             DriverInstallDemo.Run();
+
+            Section("Hub events");
+            HubEventsDemo.Run();
             return 0;
         }
 
