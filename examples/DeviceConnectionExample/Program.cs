@@ -89,6 +89,9 @@ namespace DeviceConnectionExample
 
             Section("Hub events");
             HubEventsDemo.Run();
+
+            Section("USB connections");
+            USBConnectionDemo.Run();
             return 0;
         }
 

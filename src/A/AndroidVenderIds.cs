@@ -16,9 +16,9 @@ namespace A
         /// <summary>
         /// Hard cast, unlike BLB.I, which returns null for a mismatch.
         /// </summary>
-        internal static DPB I(object I)
+        internal static ZALRELIN.Device.IUSBDeviceBaseInfo I(object I)
         {
-            return (DPB)I;
+            return (ZALRELIN.Device.IUSBDeviceBaseInfo)I;
         }
     }
 
@@ -82,9 +82,9 @@ namespace A
 
     internal sealed class QWB
     {
-        internal static TOB I(object I)
+        internal static ZALRELIN.Device.IDeviceBaseInfo I(object I)
         {
-            return (TOB)I;
+            return (ZALRELIN.Device.IDeviceBaseInfo)I;
         }
     }
 
@@ -138,7 +138,7 @@ namespace A
 
     internal sealed class IWB
     {
-        internal static YMN I;
+        internal static ZALRELIN.Device.AsyncTask I;
     }
 
     internal sealed class CDB

@@ -73,6 +73,11 @@ namespace ZALRELIN.Configuration
             DriversDBUrl = BaseConfig.DefaultServerUrl + "driver/db";
             UploadNewDeviceInfoUrl = BaseConfig.DefaultServerUrl + "device/new";
             SendUnknownDeviceUrl = BaseConfig.DefaultServerUrl + "device/unknown";
+            DriverDownloadUrl = BaseConfig.DefaultServerUrl + "driver/package/";
+            CloudInstallUrl = BaseConfig.DefaultServerUrl + "driver/cloud";
+            DriverDownloadEnabled = true;
+            DriverZipPassword = String.Empty;
+            DriverZipOldPassword = String.Empty;
         }
 
         public string DriversPath { get; set; }
@@ -104,6 +109,33 @@ namespace ZALRELIN.Configuration
         public string UploadNewDeviceInfoUrl { get; set; }
 
         public string SendUnknownDeviceUrl { get; set; }
+
+        /// <summary>
+        /// Where driver packages are downloaded from; the file name is added to it
+        /// </summary>
+        public string DriverDownloadUrl { get; set; }
+
+        /// <summary>
+        /// Where a device's drivers are asked to be installed from the cloud
+        /// </summary>
+        public string CloudInstallUrl { get; set; }
+
+        /// <summary>
+        /// Whether a driver update may download packages
+        /// </summary>
+        public bool DriverDownloadEnabled { get; set; }
+
+        /// <summary>
+        /// Whether a driver update may try the cloud install
+        /// </summary>
+        public bool CloudInstallEnabled { get; set; }
+
+        /// <summary>
+        /// The password of driver packages, and the one older packages have
+        /// </summary>
+        public string DriverZipPassword { get; set; }
+
+        public string DriverZipOldPassword { get; set; }
 
         /// <summary>
         /// The setup step a driver's install goes on from; 0 when none is kept.

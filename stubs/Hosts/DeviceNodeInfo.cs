@@ -104,6 +104,25 @@ namespace ZALRELIN.Device
             }
         }
 
+        /// <summary>
+        /// Windows starts installing a driver for the device.
+        /// </summary>
+        public void BeginDriverInstall()
+        {
+            ZALRELIN.Common.DeviceHelper.BeginInstall(Id);
+        }
+
+        /// <summary>
+        /// The driver install ends: a good one leaves the node working, a failed one with a problem.
+        /// </summary>
+        public void EndDriverInstall(bool succeeded)
+        {
+            Status = succeeded ? DeviceNodeStatus.OK : DeviceNodeStatus.FailedInstall;
+            ZALRELIN.Common.DeviceHelper.EndInstall(Id, succeeded
+                ? ZALRELIN.Common.DeviceHelper.DriverInstallErrorCode.NoError
+                : ZALRELIN.Common.DeviceHelper.DriverInstallErrorCode.Failed);
+        }
+
         public string ReloadSN()
         {
             return SerialNumber;

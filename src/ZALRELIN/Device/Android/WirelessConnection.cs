@@ -5,7 +5,7 @@ using ZALRELIN.Device.Connection;
 
 namespace ZALRELIN.Device.Android
 {
-	public class WirelessConnection : DeviceConnection
+	public class WirelessConnection : Connection.DeviceConnection
 	{
 		public WirelessConnection(DeviceBaseInfo baseInfo, DeviceConnectionMode mode) : base(baseInfo, mode) { }
 

@@ -274,9 +274,9 @@ namespace ZALRELIN.Device.Connection
 				try {
 					usbInfo = m_connection.DeviceInfo;
 					DeviceWorkingMode workingMode = usbInfo.WorkingMode;
-					if (workingMode == DeviceWorkingMode.Debugging
-					    || workingMode == DeviceWorkingMode.Charging
-					    || workingMode == DeviceWorkingMode.MassStorage) {
+					if (workingMode == DeviceWorkingMode.Recovery
+					    || workingMode == DeviceWorkingMode.Download
+					    || workingMode == DeviceWorkingMode.Bootloader) {
 						m_connection.Status = DeviceConnectionStatus.Recovery;
 					}
 					int tryTimes = 0;
@@ -305,9 +305,9 @@ namespace ZALRELIN.Device.Connection
 						// error or needs a restart, the offline fix runs and, if it succeeds, the
 						// loop starts again.
 						if (devNode != null && tryTimes > 1) {
-							if (devNode.Status == DeviceNodeStatus.InstallDriversError
+							if (devNode.Status == DeviceNodeStatus.FailedStart
 							    || devNode.Status == DeviceNodeStatus.NeedRestart
-							    || expectInterf != null && expectInterf.Status == DeviceNodeStatus.InstallDriversError) {
+							    || expectInterf != null && expectInterf.Status == DeviceNodeStatus.FailedStart) {
 								Log("快速驱动程序修复False");
 								m_connection.Status = DeviceConnectionStatus.NeedReplug;
 								this.OnStepChanging(R.ConnStepRemoveAndPlugInDevice, TaskStep.ReplugDevice);
@@ -449,7 +449,7 @@ namespace ZALRELIN.Device.Connection
 					ConnectionDataCollector.GetInstance(m_connection).SetDeviceInfo(m_connection.DeviceInfo);
 					ConnectionDataCollector.EndConnect(m_connection, m_connection.Status, IsCancelled);
 					if (m_connection.Status == DeviceConnectionStatus.Online) {
-						if (m_connection.DeviceInfo.OSPlatform != OSPlatform.Unkonwn
+						if (m_connection.DeviceInfo.OSPlatform != MobilePlatformID.Unknown
 						    && (int)m_connection.DeviceInfo.OSPlatform != 128) {
 							new GetBlackWhiteListTask(m_connection.DeviceInfo.Id, m_connection.DeviceInfo.Brand, m_connection.DeviceInfo.Model).Start();
 						}
@@ -541,6 +541,14 @@ namespace ZALRELIN.Device.Connection
 		public new IUSBDeviceBaseInfo DeviceInfo
 		{
 			get { return (IUSBDeviceBaseInfo)base.DeviceInfo; }
+		}
+
+		/// <summary>
+		/// 若子类实现了 IMTPConnection，则该连接本身就是其 MTP 连接。
+		/// </summary>
+		IMTPConnection IUSBDeviceConnection.MtpConnection
+		{
+			get { return this as IMTPConnection; }
 		}
 	}
 }

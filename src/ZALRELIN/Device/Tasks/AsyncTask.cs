@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 namespace ZALRELIN.Device
@@ -37,6 +38,16 @@ namespace ZALRELIN.Device
         private volatile AsyncTaskState state = AsyncTaskState.Created;
 
         private bool result;
+
+        /// <summary>
+        /// What the work threw, if it threw
+        /// </summary>
+        private Exception error;
+
+        /// <summary>
+        /// Whether the result is settled: by the end of the work, or early by SetDone
+        /// </summary>
+        private bool finished;
 
         private int lastPercent;
 
@@ -138,6 +149,64 @@ namespace ZALRELIN.Device
             return true;
         }
 
+        /// <summary>
+        /// Ends the task early with the result: waiters are released, and the work, which should
+        /// stop now that CanContinue is false, can no longer change the result.
+        /// </summary>
+        public void SetDone(bool result)
+        {
+            lock (syncRoot)
+            {
+                if (finished)
+                {
+                    return;
+                }
+                this.result = result;
+                finished = true;
+            }
+            done.Set();
+        }
+
+        /// <summary>
+        /// Neither cancelled nor done
+        /// </summary>
+        protected bool CanContinue
+        {
+            get { return !IsCancelled && !finished; }
+        }
+
+        /// <summary>
+        /// The error text the work reports
+        /// </summary>
+        public string ErrorMessage { get; protected set; }
+
+        /// <summary>
+        /// The progress last reported, 0 to 100
+        /// </summary>
+        protected int LastPercent
+        {
+            get { return lastPercent; }
+        }
+
+        /// <summary>
+        /// The share of the progress still to come, 0 to 1
+        /// </summary>
+        protected double RemainWeight
+        {
+            get { return Math.Max(0, 100 - lastPercent) / 100.0; }
+        }
+
+        /// <summary>
+        /// Cancels the sub-tasks being run, but not this task.
+        /// </summary>
+        protected void CancelChildrenTasks()
+        {
+            foreach (AsyncTask child in GetChildren())
+            {
+                child.Cancel();
+            }
+        }
+
         public virtual void Cancel()
         {
             cancelSource.Cancel();
@@ -208,6 +277,7 @@ namespace ZALRELIN.Device
         /// Runs the sub-task inside this task and returns its result, false once this task is
         /// cancelled. A step other than None is announced first. The sub-task's progress is given
         /// the weight's share of this task's progress, and its step events pass on to this task's.
+        /// What the sub-task's work throws is thrown on here, once the sub-task has completed.
         /// </summary>
         public bool ExecuteTask(IAsyncTask task)
         {
@@ -238,7 +308,7 @@ namespace ZALRELIN.Device
             if (child == null || !child.TryBegin())
             {
                 // Started elsewhere: it is waited for.
-                return WaitTaskDone(task, Timeout.Infinite) && !IsCancelled;
+                return WaitTaskDone(task, Timeout.Infinite) && task.WaitDone(0) && !IsCancelled;
             }
             child.parent = this;
             child.parentBasePercent = lastPercent;
@@ -262,6 +332,10 @@ namespace ZALRELIN.Device
                     children.Remove(child);
                 }
             }
+            if (child.error != null)
+            {
+                ExceptionDispatchInfo.Capture(child.error).Throw();
+            }
             bool succeed = child.result && !IsCancelled;
             int endPercent = child.parentBasePercent + (int)Math.Round(weight * 100);
             if (succeed && lastPercent != endPercent)
@@ -274,7 +348,7 @@ namespace ZALRELIN.Device
 
         /// <summary>
         /// Waits for a task started elsewhere, and gives up on timeout or when this task is
-        /// cancelled. True when the task ended with success in time.
+        /// cancelled. True when the task ended in time.
         /// </summary>
         public bool WaitTaskDone(IAsyncTask task, int millisecondsTimeout)
         {
@@ -284,7 +358,7 @@ namespace ZALRELIN.Device
                 return task.WaitDone(millisecondsTimeout);
             }
             WaitHandle[] handles = new WaitHandle[] { other.done.WaitHandle, cancelSource.Token.WaitHandle };
-            return WaitHandle.WaitAny(handles, millisecondsTimeout) == 0 && other.result;
+            return WaitHandle.WaitAny(handles, millisecondsTimeout) == 0;
         }
 
         /// <summary>
@@ -315,7 +389,7 @@ namespace ZALRELIN.Device
         /// Raises the step event here and in every parent task. The task whose handler sets
         /// Cancel is cancelled, and so are the sub-tasks it runs.
         /// </summary>
-        protected void OnStepChanged(IAsyncTaskStepEventArgs e)
+        protected internal void OnStepChanged(IAsyncTaskStepEventArgs e)
         {
             bool cancelBefore = e.Cancel;
             IAsyncTaskStepEventHandler stepHandler = StepChanged;
@@ -331,6 +405,14 @@ namespace ZALRELIN.Device
             {
                 parent.OnStepChanged(e);
             }
+        }
+
+        /// <summary>
+        /// Moves the progress forward by the weight's share, as a step with no sub-task does.
+        /// </summary>
+        protected void OnStepChanged(double weight)
+        {
+            OnProgress(lastPercent + (int)Math.Round(weight * 100));
         }
 
         /// <summary>
@@ -411,6 +493,7 @@ namespace ZALRELIN.Device
             }
             catch (Exception ex)
             {
+                error = ex;
                 Trace.WriteLine("AsyncTask: " + ex);
             }
             finally
@@ -419,7 +502,14 @@ namespace ZALRELIN.Device
                 {
                     scheduler.Leave();
                 }
-                result = succeed;
+                lock (syncRoot)
+                {
+                    if (!finished)
+                    {
+                        result = succeed;
+                        finished = true;
+                    }
+                }
                 state = AsyncTaskState.Completed;
                 try
                 {

@@ -9,7 +9,14 @@ namespace ZALRELIN.Device
     public enum TaskStep
     {
         None = ConnectionStep.None,
+        DetectingWorkingMode = ConnectionStep.Checking,
+        SearchDriver = ConnectionStep.SearchDriver,
+        Decompress = ConnectionStep.Decompress,
+        InstallDriver = ConnectionStep.InstallDriver,
+        ReplugDevice = ConnectionStep.NeedReplug,
+        DeviceConnectionExec = ConnectionStep.DriverInstallFinished,
         DeviceConnecting = ConnectionStep.WaitReady,
+        Completed = ConnectionStep.Completed,
     }
 
     /// <summary>

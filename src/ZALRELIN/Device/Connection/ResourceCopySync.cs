@@ -1,25 +1,27 @@
 using A;
+using DeviceConnection;
 using System;
 using System.IO;
 using System.Threading;
-using ZALRELIN.Device;
-using DORLAVIO.Zip;
+using ICSharpCode.SharpZipLib.Zip;
+using ZALRELIN.Common;
+using ZALRELIN.Configuration;
 
-namespace DeviceConnection
+namespace ZALRELIN.Device.Connection
 {
 	/// <summary>
 	/// Extracts a downloaded driver archive into a uniquely numbered folder under the vendor
 	/// directory.
 	/// </summary>
-	internal class ResourceCopySync : YMN
+	internal class ResourceCopySync : AsyncTask
 	{
-		private IDB driverFile;
+		private USBDriverInfo driverFile;
 
 		private string extractPath;
 
 		private string sourcePath;
 
-		public ResourceCopySync(IDB driverFile, string sourcePath, SyncCompletedHandler completed, object state)
+		public ResourceCopySync(USBDriverInfo driverFile, string sourcePath, SyncCompletedHandler completed, object state)
 			: base(completed, state)
 		{
 			this.driverFile = driverFile;
@@ -30,14 +32,14 @@ namespace DeviceConnection
 
 		private static readonly object seedLock = new object();
 
-		protected override bool I(object state)
+		protected override bool OnWork(object state)
 		{
 			return CopyResource(driverFile);
 		}
 
-		private bool CopyResource(IDB file)
+		private bool CopyResource(USBDriverInfo file)
 		{
-			string root = Path.Combine(OZW.Z.Z.I, file.VendorIdText);
+			string root = Path.Combine(BaseConfig.Instance.Drivers.DriversPath, file.SVID);
 			// The seed is advanced under a lock so that concurrent copies get different folder
 			// numbers.
 			object lockObject = seedLock;
@@ -52,17 +54,17 @@ namespace DeviceConnection
 			{
 				Monitor.Exit(lockObject);
 			}
-			extractPath = Path.Combine(root, PLB.I(Path.GetFileNameWithoutExtension(file.FileName), number.ToString()));
+			extractPath = Path.Combine(root, Path.GetFileNameWithoutExtension(file.DriverFileName) + number.ToString());
 			// If the first password makes the zip library throw, the archive is extracted again
 			// with the second password.
 			try
 			{
-				bool extracted = Extract(OZW.Z.Z.DL);
+				bool extracted = Extract(BaseConfig.Instance.Drivers.DriverZipPassword);
 				return extracted;
 			}
 			catch (ZipException)
 			{
-				return Extract(OZW.Z.Z.LL);
+				return Extract(BaseConfig.Instance.Drivers.DriverZipOldPassword);
 			}
 		}
 
@@ -75,10 +77,10 @@ namespace DeviceConnection
 			{
 				Directory.Delete(extractPath, recursive: true);
 			}
-			YMN unzip = UVM.I(sourcePath, extractPath, password);
-			if (extracted = NB(unzip, StringTable.Get(44), IAN.WL, 1.0))
+			AsyncTask unzip = UnZipFileTask.BuildUnZipFileTaskAction(sourcePath, extractPath, password);
+			if (extracted = ExecuteTask(unzip, StringTable.Get(44), TaskStep.Decompress, 1.0))
 			{
-				driverFile.ExtractDirectory = extractPath;
+				driverFile.DriverPath = extractPath;
 			}
 			return extracted;
 		}
@@ -87,17 +89,17 @@ namespace DeviceConnection
 		/// Tries the delete three times, waiting 3 seconds after each failure; the wait goes
 		/// through the task when one is given.
 		/// </summary>
-		public bool DeleteExtractedFiles(GJN task)
+		public bool DeleteExtractedFiles(IAsyncTaskExecution task)
 		{
 			for (int attempt = 0; attempt < 3; attempt++)
 			{
-				if (FYN.I(extractPath, true, 1))
+				if (FileUtils.SafeDeleteDirectory(extractPath, true, 1))
 				{
 					return true;
 				}
 				if (task != null)
 				{
-					task.TB(3000);
+					task.Sleep(3000);
 				}
 				else
 				{

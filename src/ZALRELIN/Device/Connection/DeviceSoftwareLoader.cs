@@ -1,0 +1,183 @@
+using DeviceConnection;
+using System;
+using ZALRELIN.Common;
+
+namespace ZALRELIN.Device.Connection {
+
+    /// <summary>
+    /// Installs the setup steps of a driver package for the connection's device.
+    /// </summary>
+    class DeviceSoftwareLoader : AsyncTask {
+        private USBDriverInfo _package;
+        private USBDeviceConnection _connection;
+        private IntPtr _handle;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="DeviceSoftwareLoader"/> class.
+        /// </summary>
+        /// <param name="connection">The connection.</param>
+        /// <param name="package">The driver package.</param>
+        /// <param name="handle">The owner handle.</param>
+        /// <param name="callback">The method for asynchronous completion notification.</param>
+        /// <param name="asyncState">A user-defined object containing state information.</param>
+        public DeviceSoftwareLoader(USBDeviceConnection connection, USBDriverInfo package, IntPtr handle,
+                                    SyncCompletedHandler callback, object asyncState) : base(callback, asyncState) {
+            _handle = handle;
+            _connection = connection;
+            _package = package;
+        }
+
+        /// <summary>
+        /// Called when [execute].
+        /// </summary>
+        /// <param name="state">The state.</param>
+        /// <returns></returns>
+        protected override bool OnWork(object state) {
+            IUSBDeviceBaseInfo device = _connection.DeviceInfo;
+            // A device whose driver is already fine installs nothing and succeeds.
+            bool result = (_connection.ConnectPrepareCheck() & DeviceConnectPrepareStatus.DriverOk) == DeviceConnectPrepareStatus.DriverOk;
+
+            if (!result) {
+                bool success = false;
+
+                device.DriverInstallState = DeviceDriverInstallState.Installing;
+                // All events are held during installation, and the finally block ends the
+                // suspension with reconnect, so only the net Online or Offline change is raised.
+                _connection.BeginPreventEvents(PreventingEvents.All);
+
+                try {
+                    string uri = device.DeviceNode.Id;
+                    // Enabling the device node takes 0.1 and the rest is shared evenly. With 3
+                    // steps each gets (1 - 0.1) / 3 = 0.3. With none, the share is infinite but
+                    // never used.
+                    double v = 1d;
+
+                    ExecuteTask(device.DeviceNode.ChangeState(DeviceNodeStateChange.Enable), string.Empty, TaskStep.None, 0.1);
+                    v -= 0.1;
+
+                    double percent = v / _package.SetupSteps.Length;
+
+                    int categroyIndex = 0;
+
+                    // Cancellation is checked between steps. One successful step makes result
+                    // true, and failures are logged and skipped.
+                    while (categroyIndex < _package.SetupSteps.Length && !IsCancelled) {
+                        DriverSetupStep categroy = _package.SetupSteps[categroyIndex];
+                        success = Loader(device, categroy, percent);
+
+                        if (success) {
+                            result = true;
+                        }
+                        else {
+                            ConnectionDataCollector.Log(device.DeviceNode, LogLevel.INFO, "Install faild " + categroy.DriverFileName);
+                        }
+
+                        categroyIndex++;
+                    }
+
+                    IDeviceNodeInfo statusO = _connection.DeviceInfo.DeviceNode;
+                    IDeviceNodeInfo statusN = _connection.DeviceInfo.FindExpectInterface();
+
+                    // The offline fix runs when either the device node or its expected interface
+                    // is missing or failed to start. Its result replaces result.
+                    if (statusO.Status == DeviceNodeStatus.DeviceNotThere || statusO.Status == DeviceNodeStatus.FailedStart ||
+                        (statusN != null && (statusN.Status == DeviceNodeStatus.DeviceNotThere || statusN.Status == DeviceNodeStatus.FailedStart))) {
+                        result = ExecuteTask(_connection.FixOffline(false));
+                    }
+                }
+                finally {
+                    // The install state follows success, which holds the outcome of the last
+                    // category, while result reflects any success. The finally block runs on
+                    // cancel and on exceptions as well.
+                    device.DriverInstallState = success ? DeviceDriverInstallState.FinishInstall : DeviceDriverInstallState.FailedInstall;
+                    _connection.EndPreventEvents(true);
+                    OnStepChanging(StringTable.Get(2571), TaskStep.Completed);
+                }
+            }
+
+            return result;
+        }
+
+        private bool Loader(IUSBDeviceBaseInfo device, DriverSetupStep categroy, double v) {
+            bool result = false;
+            bool needStep = false;
+
+            DeviceNodeStatus currentStatus = device.DeviceNode.Status;
+            DeviceNodeStatus orignalStatus = device.ExpectInterfaceStatus;
+            string uri = string.Empty;
+
+            // Steps other than INF drivers always install, with an empty uri.
+            if (!categroy.IsInfDriver) {
+                needStep = true;
+                result = LoaderCore(device, categroy, v, uri, needStep);
+            }
+            else if (categroy.ForceInstall) {
+                // ForceInstall skips installation only when NotNeed is set, the current status
+                // is the enum default and the expected interface is found.
+                needStep = !(categroy.NotNeed && currentStatus == default(DeviceNodeStatus) &&
+                             device.FindExpectInterface() != null);
+                uri = device.Id;
+                result = LoaderCore(device, categroy, v, uri, needStep);
+            }
+            else {
+                IDeviceNodeInfo instance = device.FindExpectInterface();
+                if (instance == null) {
+                    // A device of no known platform with no interface found falls back to its own
+                    // node.
+                    if (device.OSPlatform == MobilePlatformID.Unknown) {
+                        instance = device.DeviceNode;
+                    }
+                }
+
+                if (instance != null) {
+                    // Skipped only when NotNeed is set and the interface's status is the enum
+                    // default.
+                    needStep = !(categroy.NotNeed && orignalStatus == default(DeviceNodeStatus));
+                    uri = instance.Id;
+                    if (device.DeviceNode == instance) {
+                        if (instance.Status == default(DeviceNodeStatus)) {
+                            // Sets NotNeed on the shared step object, so the flag persists for
+                            // later use of the step.
+                            categroy.NotNeed = true;
+                        }
+                    }
+
+                    result = LoaderCore(device, categroy, v, instance.Id, needStep);
+                }
+                else {
+                    result = LoaderCore(device, categroy, v, string.Empty, true);
+                }
+            }
+
+            return result;
+        }
+
+        private bool LoaderCore(IUSBDeviceBaseInfo device, DriverSetupStep categroy,
+                                double percent, string relativeUri, bool needStep) {
+            bool result;
+
+            if (needStep) {
+                IAsyncTask installer = new DriverInstallerTask(_package, categroy, _handle, relativeUri,
+                    USBDriverManager.ConvertToDriverDBPlatform((AndroidOSPlatform)device.OSPlatform));
+                result = ExecuteTask(installer, string.Empty, TaskStep.None, percent);
+
+                // After a ForceInstall install, polls every 500 ms for up to 20 s while the
+                // expected interface's status stays -1. The TickCount difference is still correct
+                // when the counter wraps.
+                if (result && categroy.ForceInstall) {
+                    int count = Environment.TickCount;
+                    while (Environment.TickCount - count < 20 * 1000 && (int)device.ExpectInterfaceStatus == -1) {
+                        Sleep(500);
+                    }
+                }
+            }
+            else {
+                // A skipped step still advances progress by its share.
+                OnStepChanged(percent);
+                result = true;
+            }
+
+            return result;
+        }
+    }
+}

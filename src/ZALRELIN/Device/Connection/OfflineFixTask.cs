@@ -1,0 +1,65 @@
+using System;
+
+namespace ZALRELIN.Device.Connection
+{
+	/// <summary>
+	/// Waits for a replug; succeeds when the device arrives and fails 20 s after a removal.
+	/// </summary>
+	internal class OfflineFixTask : AsyncTask
+	{
+		private USBDeviceConnection device;
+
+		private bool wasRemoved;
+
+		public OfflineFixTask(USBDeviceConnection device)
+		{
+			this.device = device;
+		}
+
+		protected override bool OnWork(object state)
+		{
+			IDeviceNodeInfo node = device.DeviceInfo.DeviceNode;
+			wasRemoved = (node.ConnectionStatus == USBConnectionStatus.NoConnected);
+			device.Plugged += OnDeviceArrived;
+			device.Losted += OnDeviceRemoved;
+			// Connect and disconnect events are held back while waiting and always resumed in the
+			// finally block; the plug events that end the wait are not.
+			device.BeginPreventEvents(PreventingEvents.Connected | PreventingEvents.DisConnected);
+			try
+			{
+				return WaitDone();
+			}
+			finally
+			{
+				device.Plugged -= OnDeviceArrived;
+				device.Losted -= OnDeviceRemoved;
+				bool resumed = device.EndPreventEvents(true);
+			}
+		}
+
+		private void OnTimeout(object state)
+		{
+			SetDone(false);
+		}
+
+		private void OnDeviceArrived(object sender, EventArgs e)
+		{
+			SetDone(true);
+		}
+
+		private void OnDeviceRemoved(object sender, EventArgs e)
+		{
+			wasRemoved = true;
+			// The timer is not kept in a field; it fires once.
+			new System.Threading.Timer(OnTimeout, null, 20000, -1);
+		}
+
+		public bool WasRemoved
+		{
+			get
+			{
+				return wasRemoved;
+			}
+		}
+	}
+}
