@@ -461,8 +461,8 @@ namespace ZALRELIN.Device.Connection
 
         /// <summary>
         /// The order of the branches matters. Online counts as a success, even if isCancel is set.
-        /// Cancel or Unplug (the default status) counts as a cancellation. Recovery and NeedAuth count as neither, and
-        /// m_connectResult keeps the value from the previous attempt.
+        /// Cancel or Unplug (the default status) counts as a cancellation. Recovery and NeedAuth
+        /// count as neither, and m_connectResult keeps the value from the previous attempt.
         /// </summary>
         public void EndConnect(IUSBDeviceBaseInfo deviceInfo, DeviceConnectionStatus status, bool isCancel)
         {
