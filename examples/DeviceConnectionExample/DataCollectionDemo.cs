@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using ZALRELIN.Configuration;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Connection;
@@ -46,10 +45,7 @@ namespace DeviceConnectionExample
                     collector.FindStepInfo(ConnectionDataCollectorKeys.Step_Auth.ToString()).info,
                     collector.FindStepInfo(ConnectionDataCollectorKeys.Step_DaemonConnect.ToString()).info);
 
-                for (int i = 0; i < 100 && server.Received.Length < 3; i++)
-                {
-                    Thread.Sleep(100);
-                }
+                DriverDatabaseDemo.WaitFor(() => server.Received.Length >= 3);
                 foreach (ReceivedRequest request in server.Received)
                 {
                     Console.WriteLine("  server got {0} {1}", request.Path, request.Body);

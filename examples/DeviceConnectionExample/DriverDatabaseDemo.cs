@@ -110,12 +110,16 @@ namespace DeviceConnectionExample
             return String.Join(", ", values);
         }
 
-        private static void WaitFor(Func<bool> done)
+        /// <summary>
+        /// Waits up to ten seconds for what runs in the background; whether it is done.
+        /// </summary>
+        public static bool WaitFor(Func<bool> done)
         {
             for (int i = 0; i < 100 && !done(); i++)
             {
                 Thread.Sleep(100);
             }
+            return done();
         }
     }
 }

@@ -28,10 +28,7 @@ namespace DeviceConnection.Tests
 
         private string[] WaitForPaths(int count)
         {
-            for (int i = 0; i < 100 && server.Received.Length < count; i++)
-            {
-                Thread.Sleep(100);
-            }
+            DriverDatabaseDemo.WaitFor(() => server.Received.Length >= count);
             Thread.Sleep(200);
             return server.Received.Select(r => r.Path).OrderBy(p => p).ToArray();
         }

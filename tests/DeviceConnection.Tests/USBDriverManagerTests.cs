@@ -37,15 +37,6 @@ namespace DeviceConnection.Tests
             return new USBDeviceBaseInfo(new DeviceNodeInfo(id), "", "Maker", "", "Model", platform, "", "", false);
         }
 
-        private static bool WaitFor(Func<bool> done)
-        {
-            for (int i = 0; i < 100 && !done(); i++)
-            {
-                Thread.Sleep(100);
-            }
-            return done();
-        }
-
         [Fact]
         public void GetDeviceInfo_ByIdAndByNode_ReadsDriverDatabase()
         {
@@ -164,7 +155,7 @@ namespace DeviceConnection.Tests
             USBDriverManager.UploadNewDeviceInfo(unknown);
             Assert.True(USBDriverManager.SendUnknownDeviceInfo(unknown, "a@b.c", "new phone", true));
 
-            Assert.True(WaitFor(() => server.Received.Length == 2));
+            Assert.True(DriverDatabaseDemo.WaitFor(() => server.Received.Length == 2));
             ReceivedRequest upload = server.Received.Single(r => r.Path == "/device/new");
             Assert.Equal("VID=22b8&PID=2e82&Manufacturer=Motorola&Model=&OSPlatform=0", upload.Body);
             Assert.Contains("remark=new%20phone", server.Received.Single(r => r.Path == "/device/unknown").Body);
@@ -200,7 +191,7 @@ namespace DeviceConnection.Tests
             FieldInfo updating = typeof(USBDriverManager).GetField("isUpdatingDriverDB", BindingFlags.NonPublic | BindingFlags.Static);
             needCheck.SetValue(null, false);
             USBDriverManager.CheckUpdateDriverDB();
-            Assert.True(WaitFor(() => !(bool)updating.GetValue(null)));
+            Assert.True(DriverDatabaseDemo.WaitFor(() => !(bool)updating.GetValue(null)));
         }
     }
 }
