@@ -210,10 +210,7 @@ namespace ZALRELIN.Device
         public virtual void Cancel()
         {
             cancelSource.Cancel();
-            foreach (AsyncTask child in GetChildren())
-            {
-                child.Cancel();
-            }
+            CancelChildrenTasks();
         }
 
         /// <summary>
