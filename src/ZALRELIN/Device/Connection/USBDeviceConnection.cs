@@ -212,10 +212,11 @@ namespace ZALRELIN.Device.Connection
 				                                          new SyncCompletedHandler(updateTask_Completed), null);
 				m_driverUpdateTask.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(updateTask_ProgressChanged);
 				m_driverUpdateTask.StepChanged += new IAsyncTaskStepEventHandler(updateTask_StepChanged);
-				m_driverUpdateTask.Start();
-				// The running update task is registered on the connection, so
-				// WaitDriverInstallDone can wait for it until updateTask_Completed clears it.
+				// The update task is registered on the connection before it starts, so
+				// WaitDriverInstallDone can wait for it until updateTask_Completed clears it, even
+				// when it ends at once.
 				m_connection.DriverInstallStart(m_driverUpdateTask);
+				m_driverUpdateTask.Start();
 			}
 			void updateTask_Completed(object sender, SyncCompletedEventArgs e)
 			{
