@@ -26,11 +26,17 @@ namespace DeviceConnection.Tests
             server.Dispose();
         }
 
+        /// <summary>
+        /// The paths the collectors posted to, sorted; the log-file uploads and list queries that
+        /// USB connects of other tests leave running in the background are not theirs.
+        /// </summary>
         private string[] WaitForPaths(int count)
         {
-            DriverDatabaseDemo.WaitFor(() => server.Received.Length >= count);
+            Func<string[]> paths = () => server.Received.Select(r => r.Path)
+                .Where(p => !p.StartsWith("/collect/logfile/") && !p.StartsWith("/collect/blackwhitelist")).OrderBy(p => p).ToArray();
+            DriverDatabaseDemo.WaitFor(() => paths().Length >= count);
             Thread.Sleep(200);
-            return server.Received.Select(r => r.Path).OrderBy(p => p).ToArray();
+            return paths();
         }
 
         [Fact]

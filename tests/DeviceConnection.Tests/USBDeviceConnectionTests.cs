@@ -144,7 +144,9 @@ namespace DeviceConnection.Tests
 
             IAsyncTask task = Begin(connection);
             WaitForStatus(connection, DeviceConnectionStatus.NeedDebuggingMode);
-            connection.CancelConnect();
+            // The connect task itself is cancelled: CancelConnect cancels the running wait first,
+            // so the connect may see the wait end before it sees its own cancel.
+            task.Cancel();
 
             Assert.False(task.WaitDone(Timeout));
             Assert.Equal(new[] { "EndConnected NeedDebuggingMode cancelled" }, events);
