@@ -54,7 +54,6 @@ namespace ZALRELIN.Device.Driver
             {
                 string target = Path.Combine(Path.GetDirectoryName(zipFile), Path.GetFileNameWithoutExtension(zipFile));
                 new FastZip().ExtractZip(zipFile, target, null);
-                DriverStore.Record(zipFile, "extract " + zipFile);
                 return 0;
             });
         }

@@ -25,15 +25,9 @@ namespace ZALRELIN.Common
                 Uri.EscapeDataString(brand ?? ""), Uri.EscapeDataString(model ?? ""));
         }
 
-        /// <summary>
-        /// The server's answer, once the task is done
-        /// </summary>
-        public string Result { get; private set; }
-
         protected override bool OnWork(object workUserState)
         {
-            Result = HttpHelper.Instance.Get(BaseConfig.Instance.DataCollectUrl + query, 10000);
-            return Result != null;
+            return HttpHelper.Instance.Get(BaseConfig.Instance.DataCollectUrl + query, 10000) != null;
         }
     }
 
@@ -86,13 +80,13 @@ namespace ZALRELIN.Common
         }
 
         /// <summary>
-        /// A task that downloads the file into the folder, from the address given or else from
-        /// the driver download address. The revision and state are not used by this stand-in.
+        /// A task that downloads the file into the folder from the driver download address. The
+        /// revision, address and state are not used by this stand-in.
         /// </summary>
         public IAsyncTask Create(string folder, string fileName, int revision, string url, DownloadOptions options,
             object state)
         {
-            string source = String.IsNullOrEmpty(url) ? BaseConfig.Instance.Drivers.DriverDownloadUrl + fileName : url;
+            string source = BaseConfig.Instance.Drivers.DriverDownloadUrl + fileName;
             string target = Path.Combine(folder, fileName);
             return new AsyncTask((task, s) =>
             {

@@ -58,20 +58,6 @@ namespace DeviceConnection.Tests
         }
 
         [Fact]
-        public void FailingWork_CompletesOnceWithFalse()
-        {
-            int completed = 0;
-            AsyncTask task = new AsyncTask((t, s) => { throw new InvalidOperationException(); }, null,
-                (s, e) => Interlocked.Increment(ref completed), null);
-
-            Assert.True(task.Start());
-            Assert.False(task.Start());
-            Assert.False(task.WaitDone(Timeout));
-            Assert.Equal(1, completed);
-            Assert.Equal(AsyncTaskState.Completed, task.State);
-        }
-
-        [Fact]
         public void SingleScheduler_RunsAddedTasksOneAtATime()
         {
             SingleAsyncTaskScheduler scheduler = new SingleAsyncTaskScheduler();

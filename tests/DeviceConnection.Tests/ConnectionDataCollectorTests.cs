@@ -40,23 +40,6 @@ namespace DeviceConnection.Tests
         }
 
         [Fact]
-        public void Instances_AreOnePerDeviceAndFoundById()
-        {
-            IUSBDeviceConnection connection = DataCollectionDemo.CreateConnection("INST1");
-            ConnectionDataCollector collector = ConnectionDataCollector.GetInstance(connection);
-
-            Assert.Same(collector, ConnectionDataCollector.GetInstance(connection.DeviceInfo.DeviceNode));
-            Assert.Same(collector, ConnectionDataCollector.GetInstance("Google_Pixel 7_6353_INST1"));
-            Assert.Same(collector, ConnectionDataCollector.FindInstance("INST1"));
-            Assert.Null(ConnectionDataCollector.FindInstance(""));
-            Assert.Null(ConnectionDataCollector.FindInstance("OTHER"));
-
-            ConnectionDataCollector.ReleaseInstance("Google_Pixel 7_6353_INST1");
-            Assert.Null(ConnectionDataCollector.FindInstance("INST1"));
-            Assert.NotSame(collector, ConnectionDataCollector.GetInstance(connection));
-        }
-
-        [Fact]
         public void Records_GoToTheConnectionsCollector()
         {
             IUSBDeviceConnection first = DataCollectionDemo.CreateConnection("REC1");
@@ -122,6 +105,9 @@ namespace DeviceConnection.Tests
         {
             IUSBDeviceConnection connection = DataCollectionDemo.CreateConnection("EXIT1");
             ConnectionDataCollector.BeginConnect(connection);
+            ConnectionDataCollector.GetInstance(DataCollectionDemo.CreateConnection("REL1"));
+            ConnectionDataCollector.ReleaseInstance("Google_Pixel 7_6353_REL1");
+            Assert.Null(ConnectionDataCollector.FindInstance("REL1"));
 
             ConnectionDataCollector.ReleaseAll();
 

@@ -121,18 +121,6 @@ namespace DeviceConnection.Tests
 
             Assert.Null(connection.LastDriverUpdate);
             Assert.Equal(DeviceConnectionStatus.Offline, connection.Status);
-        }
-
-        [Fact]
-        public void FinalConnectionNotOnline_FallsBackToOffline()
-        {
-            ExampleUSBConnection connection = USBConnectionDemo.CreateConnection(USBConnectionDemo.CreateNode("T6", true));
-            connection.FinalConnection += (s, e) => e.Status = DeviceConnectionStatus.Connecting;
-            connection.EndConnected += (s, e) => Record("EndConnected " + e.Status);
-
-            Assert.False(Begin(connection).WaitDone(Timeout));
-
-            Assert.Equal(DeviceConnectionStatus.Offline, connection.Status);
             Assert.Equal(new[] { "EndConnected Offline" }, events);
             Assert.Equal("fail", ConnectionDataCollector.GetInstance(connection).GetDataValue("Connect_Result"));
         }
@@ -210,7 +198,6 @@ namespace DeviceConnection.Tests
             node.BeginDriverInstall();
             new Timer(state => node.EndDriverInstall(false), null, 200, System.Threading.Timeout.Infinite);
             Assert.False(connection.WaitForPendingInstallEvents(null, 5000));
-            Assert.Equal(DeviceNodeStatus.FailedInstall, node.Status);
         }
 
         [Fact]

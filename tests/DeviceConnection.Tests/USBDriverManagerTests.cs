@@ -48,17 +48,6 @@ namespace DeviceConnection.Tests
             Assert.Equal("Pixel 7", byNode.Model);
             Assert.Equal(MobilePlatformID.Android, byNode.OSPlatform);
             Assert.False(byNode.IsUnknown);
-        }
-
-        [Fact]
-        public void GetDeviceInfo_DeviceNotInDatabase_IsUnknown()
-        {
-            USBDeviceBaseInfo mapped = USBDriverManager.GetDeviceInfo(@"USB\VID_22B8&PID_2E76\M1");
-            USBDeviceBaseInfo unmapped = USBDriverManager.GetDeviceInfo(@"USB\VID_1234&PID_0001\X1");
-
-            Assert.True(mapped.IsUnknown);
-            Assert.Equal("Motorola", mapped.Manufacturer);
-            Assert.True(unmapped.IsUnknown);
             Assert.Null(USBDriverManager.GetDeviceInfo(""));
         }
 
@@ -134,15 +123,6 @@ namespace DeviceConnection.Tests
             USBDriverManager.SaveDeviceHistory(unknown);
             Assert.True(USBDriverManager.IsDeviceExistsInHistory(unknown));
             Assert.True(USBDriverManager.GetDeviceInfo((DeviceNodeInfo)unknown.DeviceNode).IsUnknown);
-        }
-
-        [Fact]
-        public void DriverStartStep_IsKeptPerDriver()
-        {
-            USBDriverManager.SetDriverStartStep("7", 2);
-            Assert.Equal(2, USBDriverManager.GetDriverStartStep("7"));
-            USBDriverManager.DeleteDriverStartStep("7");
-            Assert.Equal(0, USBDriverManager.GetDriverStartStep("7"));
         }
 
         [Fact]

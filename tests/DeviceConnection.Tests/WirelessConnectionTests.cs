@@ -88,8 +88,10 @@ namespace DeviceConnection.Tests
 
             // A device already ready meets Exists and Ready without connecting again.
             connection.Status = DeviceConnectionStatus.Ready;
+            int begins = 0;
+            connection.BeginConnected += (s, e) => begins++;
             Assert.True(Connect(connection, DeviceConnectionToStatus.Exists));
-            Assert.Equal(2, finalConnections);
+            Assert.Equal(0, begins);
         }
 
         [Fact]

@@ -159,13 +159,13 @@ namespace ZALRELIN.Device.Connection
 		}
 
 		/// <summary>
-		/// Polls in 200 ms waits until the timeout, cancellation, or the wait helper returning
-		/// false.
+		/// Polls in one-second waits (the wait helper takes seconds) until the timeout,
+		/// cancellation, or the pending driver install ending.
 		/// </summary>
 		private void WaitForDevice(int timeout)
 		{
 			int start = Environment.TickCount;
-			while (Environment.TickCount - start < timeout && !base.IsCancelled && DeviceHelper.GetDriverInstallEventError(device.DeviceInfo.Id, 200) == DeviceHelper.DriverInstallErrorCode.TimeOut)
+			while (Environment.TickCount - start < timeout && !base.IsCancelled && DeviceHelper.GetDriverInstallEventError(device.DeviceInfo.Id, 1) == DeviceHelper.DriverInstallErrorCode.TimeOut)
 			{
 			}
 		}

@@ -5,10 +5,10 @@ namespace ZALRELIN.Device.Connection
     /// </summary>
     internal static class R
     {
-        public const string ConnStepDetectingWorkingMode = "Detecting the working mode of the device";
+        public const string ConnStepDetectingWorkingMode = "ConnStepDetectingWorkingMode";
 
-        public const string ConnStepRemoveAndPlugInDevice = "Remove the device and plug it in again";
+        public const string ConnStepRemoveAndPlugInDevice = "ConnStepRemoveAndPlugInDevice";
 
-        public const string ConnStepInitializingDevice = "Initializing the device";
+        public const string ConnStepInitializingDevice = "ConnStepInitializingDevice";
     }
 }

@@ -558,7 +558,8 @@ namespace ZALRELIN.Device.Connection {
                 Configuration.BaseConfig.Instance.Drivers.PassWord, false)) {
                 try {
                     if (!helper.Exists) {
-                        String sql = ReadSchema("DeviceHistory.sql");
+                        String sql = "create table device_history (Device_IID ntext PRIMARY KEY NOT NULL ON CONFLICT ROLLBACK, Manufacturer ntext, CommonName ntext,"
+                        + "ModelId ntext, AndroidOSPlatform int default 0, large_icon ntext, small_icon ntext, OtherInfo ntext, device_display_name ntext, last_update_time datetime default CURRENT_TIMESTAMP)";
                         int result = helper.ExecuteNonQuery(sql);
 
                         Configuration.BaseConfig.Instance.Drivers.HistoryTableAltered = true;

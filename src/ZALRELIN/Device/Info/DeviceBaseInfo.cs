@@ -22,6 +22,7 @@ namespace ZALRELIN.Device.Info
         private string cachedLargeIcon;
         private DeviceWorkingMode workingMode;
         private readonly MobilePlatformID osPlatform;
+        private readonly string originalPSN;
         private readonly string originalManufacturer;
         private readonly string originalProduct;
         private readonly string otherInfo;
@@ -41,6 +42,7 @@ namespace ZALRELIN.Device.Info
             this.largeIcon = largeIcon;
             this.otherInfo = otherInfo;
             this.isUnknown = isUnknown;
+            originalPSN = psn;
             originalManufacturer = manufacturer;
             originalProduct = model;
         }
@@ -61,7 +63,7 @@ namespace ZALRELIN.Device.Info
 
         public string OriginalPSN
         {
-            get { return psn; }
+            get { return originalPSN; }
         }
 
         public string FriendlyName

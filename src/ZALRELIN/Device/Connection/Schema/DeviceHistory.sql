@@ -1,1 +1,0 @@
-create table device_history (Device_IID ntext PRIMARY KEY NOT NULL ON CONFLICT ROLLBACK, Manufacturer ntext, CommonName ntext,ModelId ntext, AndroidOSPlatform int default 0, large_icon ntext, small_icon ntext, OtherInfo ntext, device_display_name ntext, last_update_time datetime default CURRENT_TIMESTAMP)
