@@ -18,8 +18,7 @@ namespace ZALRELIN.UI.DataCollectUtil
         /// </summary>
         public static void WAFCollectData(string tableId, CollectDataBase data)
         {
-            string json = data.ToJson();
-            ThreadPool.QueueUserWorkItem(state => Post(tableId, json));
+            PostLater(tableId, data.ToJson());
         }
 
         /// <summary>
@@ -35,17 +34,32 @@ namespace ZALRELIN.UI.DataCollectUtil
         /// </summary>
         public static bool Post(string path, string body)
         {
+            return Send(BaseConfig.Instance.DataCollectUrl + path, body);
+        }
+
+        /// <summary>
+        /// Posts the body in the background, to the path under the data-collection address that
+        /// is set now, when the record is made.
+        /// </summary>
+        public static void PostLater(string path, string body)
+        {
+            string url = BaseConfig.Instance.DataCollectUrl + path;
+            ThreadPool.QueueUserWorkItem(state => Send(url, body));
+        }
+
+        private static bool Send(string url, string body)
+        {
             try
             {
                 using (StringContent content = new StringContent(body, Encoding.UTF8, "application/json"))
                 {
-                    return client.PostAsync(BaseConfig.Instance.DataCollectUrl + path, content)
+                    return client.PostAsync(url, content)
                         .GetAwaiter().GetResult().IsSuccessStatusCode;
                 }
             }
             catch (Exception ex)
             {
-                Trace.WriteLine("DataCollectorHelper " + path + ": " + ex.Message);
+                Trace.WriteLine("DataCollectorHelper " + url + ": " + ex.Message);
                 return false;
             }
         }

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
-using System.Threading;
 using ZALRELIN.Common;
 
 namespace ZALRELIN.UI.DataCollectUtil
@@ -192,7 +191,7 @@ namespace ZALRELIN.UI.DataCollectUtil
             }
             else
             {
-                ThreadPool.QueueUserWorkItem(state => DataCollectorHelper.Post(path, body));
+                DataCollectorHelper.PostLater(path, body);
             }
         }
     }
