@@ -1,7 +1,7 @@
 namespace ZALRELIN.Device.Connection
 {
     /// <summary>
-    /// Names of the connection steps
+    /// Keys of the connection step names
     /// </summary>
     internal static class R
     {
