@@ -82,16 +82,15 @@ namespace ZALRELIN.Stubs
         {
             while (listener.IsListening)
             {
-                HttpListenerContext context;
                 try
                 {
-                    context = listener.GetContext();
+                    Answer(listener.GetContext());
                 }
-                catch (Exception)
+                catch (Exception ex) when (ex is HttpListenerException || ex is ObjectDisposedException)
                 {
-                    return;
+                    // Closed before or while a request was answered (the loop then ends), or the
+                    // client went away.
                 }
-                Answer(context);
             }
         }
 
