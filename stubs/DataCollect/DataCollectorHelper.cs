@@ -34,7 +34,7 @@ namespace ZALRELIN.UI.DataCollectUtil
         /// </summary>
         public static bool Post(string path, string body)
         {
-            return Send(BaseConfig.Instance.DataCollectUrl + path, body);
+            return PostTo(BaseConfig.Instance.DataCollectUrl + path, body);
         }
 
         /// <summary>
@@ -44,10 +44,13 @@ namespace ZALRELIN.UI.DataCollectUtil
         public static void PostLater(string path, string body)
         {
             string url = BaseConfig.Instance.DataCollectUrl + path;
-            ThreadPool.QueueUserWorkItem(state => Send(url, body));
+            ThreadPool.QueueUserWorkItem(state => PostTo(url, body));
         }
 
-        private static bool Send(string url, string body)
+        /// <summary>
+        /// Posts the body to the address; false when it fails.
+        /// </summary>
+        public static bool PostTo(string url, string body)
         {
             try
             {

@@ -17,17 +17,17 @@ namespace ZALRELIN.Common
     /// </summary>
     public class GetBlackWhiteListTask : AsyncTask
     {
-        private readonly string query;
+        private readonly string url;
 
         public GetBlackWhiteListTask(string id, string brand, string model)
         {
-            query = String.Format("blackwhitelist?id={0}&brand={1}&model={2}", Uri.EscapeDataString(id ?? ""),
-                Uri.EscapeDataString(brand ?? ""), Uri.EscapeDataString(model ?? ""));
+            url = BaseConfig.Instance.DataCollectUrl + String.Format("blackwhitelist?id={0}&brand={1}&model={2}",
+                Uri.EscapeDataString(id ?? ""), Uri.EscapeDataString(brand ?? ""), Uri.EscapeDataString(model ?? ""));
         }
 
         protected override bool OnWork(object workUserState)
         {
-            return HttpHelper.Instance.Get(BaseConfig.Instance.DataCollectUrl + query, 10000) != null;
+            return HttpHelper.Instance.Get(url, 10000) != null;
         }
     }
 
@@ -38,6 +38,8 @@ namespace ZALRELIN.Common
         /// </summary>
         public class UploadLogFileTask : AsyncTask
         {
+            private readonly string url = BaseConfig.Instance.DataCollectUrl + "logfile/";
+
             protected override bool OnWork(object workUserState)
             {
                 string folder = Path.Combine(BaseConfig.MyAppDataPath, "log");
@@ -46,7 +48,7 @@ namespace ZALRELIN.Common
                 {
                     foreach (string file in Directory.GetFiles(folder, "*.log", SearchOption.AllDirectories))
                     {
-                        uploaded &= DataCollectorHelper.Post("logfile/" + Path.GetFileName(file), File.ReadAllText(file));
+                        uploaded &= DataCollectorHelper.PostTo(url + Path.GetFileName(file), File.ReadAllText(file));
                     }
                 }
                 return uploaded;

@@ -27,13 +27,11 @@ namespace DeviceConnection.Tests
         }
 
         /// <summary>
-        /// The paths the collectors posted to, sorted; the log-file uploads and list queries that
-        /// USB connects of other tests leave running in the background are not theirs.
+        /// The paths the collectors posted to, sorted.
         /// </summary>
         private string[] WaitForPaths(int count)
         {
-            Func<string[]> paths = () => server.Received.Select(r => r.Path)
-                .Where(p => !p.StartsWith("/collect/logfile/") && !p.StartsWith("/collect/blackwhitelist")).OrderBy(p => p).ToArray();
+            Func<string[]> paths = () => server.Received.Select(r => r.Path).OrderBy(p => p).ToArray();
             DriverDatabaseDemo.WaitFor(() => paths().Length >= count);
             Thread.Sleep(200);
             return paths();
