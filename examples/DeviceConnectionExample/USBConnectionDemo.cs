@@ -101,7 +101,7 @@ namespace DeviceConnectionExample
                 restart.Status = DeviceNodeStatus.FailedStart;
                 Console.WriteLine("  FixOffline: {0}, node {1}", replug.FixOffline(false).WaitDone(Timeout.Infinite), restart.Status);
                 node.BeginDriverInstall();
-                new Timer(state => node.EndDriverInstall(true), null, 200, Timeout.Infinite);
+                System.Threading.Tasks.Task.Delay(200).ContinueWith(t => node.EndDriverInstall(true));
                 Console.WriteLine("  WaitForPendingInstallEvents: {0}", connection.WaitForPendingInstallEvents(null, 5000));
                 connection.DisConnected += (sender, e) => Console.WriteLine("  event DisConnected");
                 connection.Losted += (sender, e) => Console.WriteLine("  event Losted");

@@ -72,7 +72,7 @@ namespace A
         /// has failed doing communication on underlying device.</summary>
         public DeviceErrorReason Reason {
             // Reason is stored in HResult, so setting it also changes ErrorCode. The
-            // DeviceErrorReason values match the codes the subclasses pass: 2, 3, 4, 5 and 7.
+            // DeviceErrorReason values match the codes the subclasses pass: 2 to 7.
             get { return (DeviceErrorReason)this.HResult;}
             set { this.HResult = (int)value;}
         }
@@ -166,7 +166,7 @@ namespace A
         public DeviceDirectoryNotFoundException(string message) : base(message) {  }
 
         /// <summary>Initializes a new instance of the <see cref="DeviceDirectoryNotFoundException"/> class.</summary>
-        public DeviceDirectoryNotFoundException() : base(new System.IO.DirectoryNotFoundException().Message) { }
+        public DeviceDirectoryNotFoundException() : base(new System.IO.DirectoryNotFoundException().Message) { this.HResult = 6; }
     }
 
     /// <summary>Represents the 'Could not perform the requested operation' exception.</summary>
@@ -985,7 +985,7 @@ namespace A
     {
         internal static global::System.RuntimeTypeHandle GetHandle()
         {
-            return typeof(global::ZALRELIN.Device.IAsyncTaskHandlers).TypeHandle;
+            return typeof(IConnectionManagerEventSink).TypeHandle;
         }
     }
     internal sealed class ByteArrayFactory

@@ -100,8 +100,9 @@ namespace DeviceConnection
 
             base.Dispose(disposing);
 
-            // The device is disposed and Disposing is raised once, however often Dispose runs.
-            if (!_disposed)
+            // The device is disposed and Disposing is raised once, however often Dispose runs, and
+            // never from the finalizer.
+            if (disposing && !_disposed)
             {
                 _disposed = true;
 
@@ -345,11 +346,12 @@ namespace DeviceConnection
         public IAsyncTask BeginConnectDevice(ConnectionTarget target, IntPtr handle, ConnectionOptions options, AsyncTaskCallback callback, object state)
         {
             AsyncTask task = (AsyncTask)_connectTask;
-            // A connect task that is still running is shared. The caller's callback is attached to
-            // it, and this call's target, handle and options are not used.
+            // A connect task that is still running is shared. The caller's callback is removed and
+            // attached again with this call's state, so it runs once; this call's target, handle
+            // and options are not used.
             if (task != null)
             {
-                ((IAsyncTaskNotifier)task).AddCallback(callback);
+                ((IAsyncTaskNotifier)task).RemoveCallback(callback);
                 ((IAsyncTaskNotifier)task).AddCallback(callback, state);
                 return task;
             }
@@ -603,9 +605,10 @@ namespace DeviceConnection
                     }
                 }
 
-                // When reconnect is false, or no transition occurred, a held Online event is
-                // discarded and the style mask is cleared for the next suspension.
+                // When reconnect is false, or no transition occurred, a held Online or Offline
+                // event is discarded and the style mask is cleared for the next suspension.
                 _onlineArgs = null;
+                _offlineArgs = null;
                 _suspendStyle = SuspendStyle.None;
             }
 

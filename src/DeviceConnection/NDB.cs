@@ -181,7 +181,7 @@ namespace DeviceConnection
 				connectMode = Z;
 				windowHandle = DL;
 				options = LL;
-				// The handler is never removed here, so the device keeps a reference to this task.
+				// The handler is removed when the task completes, so the device keeps no reference to it.
 				I.AQ += new ODB(OnStepTrace);
 			}
 
@@ -204,6 +204,7 @@ namespace DeviceConnection
 			{
 				base.IL(I);
 				CancelDriverTask();
+				device.AQ -= new ODB(OnStepTrace);
 			}
 
 			private void OnStepTrace(object sender, PDB e)

@@ -92,12 +92,12 @@ namespace ZALRELIN.Device
         }
 
         /// <summary>
-        /// A rescan enumerates the device again: a node that is still plugged in starts anew, with
-        /// no problem.
+        /// A rescan enumerates the device again: a node that is still plugged in and not disabled
+        /// starts anew, with no problem.
         /// </summary>
         public void Refresh(bool rescan)
         {
-            if (rescan && !ejected)
+            if (rescan && !ejected && Status != DeviceNodeStatus.Disabled)
             {
                 Status = DeviceNodeStatus.OK;
                 IsAvailable = true;

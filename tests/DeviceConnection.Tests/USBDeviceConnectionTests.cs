@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using System.Threading.Tasks;
 using DeviceConnectionExample;
 using Xunit;
 using ZALRELIN.Device;
@@ -161,7 +162,7 @@ namespace DeviceConnection.Tests
                 // The user replugs the device: it comes back working.
                 if (e.Step == ConnectionStep.NeedReplug)
                 {
-                    new Timer(state => { node.Status = DeviceNodeStatus.OK; connection.OnPlugged(); }, null, 300, System.Threading.Timeout.Infinite);
+                    Task.Delay(300).ContinueWith(t => { node.Status = DeviceNodeStatus.OK; connection.OnPlugged(); });
                 }
             };
 
@@ -173,7 +174,32 @@ namespace DeviceConnection.Tests
         }
 
         [Fact]
-        public void FixOffline_DisablesAndRefreshesTheNode()
+        public void DeviceRemovedDuringTheQuickRepair_FailsTwentySecondsLater()
+        {
+            DeviceNodeInfo node = USBConnectionDemo.CreateNode("T11", true);
+            ExampleUSBConnection connection = Create(node);
+            connection.FinalConnection += (s, e) =>
+            {
+                e.Status = DeviceConnectionStatus.Offline;
+                node.Status = DeviceNodeStatus.FailedStart;
+            };
+            connection.ConnectStepChanged += (s, e) =>
+            {
+                // The user unplugs the device and does not plug it in again; a collection runs.
+                if (e.Step == ConnectionStep.NeedReplug)
+                {
+                    Task.Delay(300).ContinueWith(t => { connection.OnLosted(); GC.Collect(); GC.WaitForPendingFinalizers(); });
+                }
+            };
+
+            IAsyncTask task = Begin(connection);
+
+            Assert.False(task.WaitDone(Timeout));
+            Assert.Equal(AsyncTaskState.Completed, task.State);
+        }
+
+        [Fact]
+        public void FixOffline_RestartsAndRefreshesTheNode()
         {
             DeviceNodeInfo node = USBConnectionDemo.CreateNode("T9", true);
             node.Status = DeviceNodeStatus.FailedStart;
@@ -196,7 +222,7 @@ namespace DeviceConnection.Tests
 
             Assert.True(connection.WaitForPendingInstallEvents(null, 5000));
             node.BeginDriverInstall();
-            new Timer(state => node.EndDriverInstall(false), null, 200, System.Threading.Timeout.Infinite);
+            Task.Delay(200).ContinueWith(t => node.EndDriverInstall(false));
             Assert.False(connection.WaitForPendingInstallEvents(null, 5000));
         }
 

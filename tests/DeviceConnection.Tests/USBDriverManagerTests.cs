@@ -139,6 +139,10 @@ namespace DeviceConnection.Tests
             ReceivedRequest upload = server.Received.Single(r => r.Path == "/device/new");
             Assert.Equal("VID=22b8&PID=2e82&Manufacturer=Motorola&Model=&OSPlatform=0", upload.Body);
             Assert.Contains("remark=new%20phone", server.Received.Single(r => r.Path == "/device/unknown").Body);
+            // Sent in the background, the report keeps its email and comment.
+            Assert.False(USBDriverManager.SendUnknownDeviceInfo(unknown, "d@e.f", "later", false));
+            Assert.True(DriverDatabaseDemo.WaitFor(() => server.Received.Length == 3));
+            Assert.Contains("email=d%40e.f&remark=later", server.Received[2].Body);
 
             server.Dispose();
             Assert.False(USBDriverManager.SendUnknownDeviceInfo(unknown, "", "", true));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Xunit;
 using ZALRELIN.Device;
@@ -229,11 +230,45 @@ namespace DeviceConnection.Tests
             Assert.False(connection.EndPreventEvents(false));
             Assert.Empty(events);
 
+            // The disconnect that was not replayed is not replayed by a later span either.
+            Assert.True(Connect(connection, DeviceConnectionToStatus.Online));
+            events.Clear();
+            connection.BeginPreventEvents(PreventingEvents.DisConnected);
+            connection.Status = DeviceConnectionStatus.Offline;
+            Assert.False(connection.EndPreventEvents());
+            Assert.Empty(events);
+
             // A lost device is reported again at every end.
             connection.OnLosted();
             connection.BeginPreventEvents(PreventingEvents.Losted);
             Assert.False(connection.EndPreventEvents());
             Assert.Equal(new[] { "Losted", "Losted" }, events);
+        }
+
+        [Fact]
+        public void Dispose_RaisesDisposedOnceAndTheFinalizerNever()
+        {
+            int disposed = 0;
+            WirelessConnection connection = CreateConnection();
+            connection.Disposed += (s, e) => disposed++;
+            connection.Dispose();
+            connection.Dispose();
+            Assert.Equal(1, disposed);
+
+            disposed = 0;
+            WeakReference abandoned = Abandon(() => disposed++);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.False(abandoned.IsAlive);
+            Assert.Equal(0, disposed);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private WeakReference Abandon(Action onDisposed)
+        {
+            WirelessConnection connection = CreateConnection();
+            connection.Disposed += (s, e) => onDisposed();
+            return new WeakReference(connection);
         }
 
         [Fact]

@@ -135,7 +135,7 @@ namespace ZALRELIN.Device
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return HashCode.Combine(task, name, step, valueName);
         }
 
         public IAsyncTask Task { get { return this.task; } }

@@ -224,8 +224,9 @@ namespace ZALRELIN.Device.Connection
 
         /// <summary>
         /// This takes a file path, not a folder, and scans that file's directory. It deletes files
-        /// whose last write is more than seven days before now. Errors are swallowed and the result
-        /// is always true, so callers cannot tell whether anything was deleted.
+        /// whose last write is more than seven days before now; one that cannot be deleted is skipped.
+        /// Errors are swallowed and the result is always true, so callers cannot tell whether
+        /// anything was deleted.
         /// </summary>
         public static bool ClearLogFiles(string dir)
         {
@@ -243,7 +244,13 @@ namespace ZALRELIN.Device.Connection
                     {
                         if (fileTmp.LastWriteTime < deletedDate)
                         {
-                            File.Delete(fileTmp.FullName);
+                            try
+                            {
+                                File.Delete(fileTmp.FullName);
+                            }
+                            catch
+                            {
+                            }
                         }
                     }
                 }
@@ -725,10 +732,10 @@ namespace ZALRELIN.Device.Connection
 
             SetDataValue(ConnectionDataCollectorKeys.os_version_build.ToString(), version.Build.ToString());
 
-            // x86 maps to 32, x64 to 64 and ia64 to 16. Any other value gives 0.
+            // x86 maps to 32, x64 and ia64 to 64. Any other value gives 0.
             var bitNum = OSUtils.OSBits == OSBits.x86 ? 32 :
                                         (OSUtils.OSBits == OSBits.x64 ? 64 :
-                                        (OSUtils.OSBits == OSBits.ia64 ? 16 : 0));
+                                        (OSUtils.OSBits == OSBits.ia64 ? 64 : 0));
 
             SetDataValue(ConnectionDataCollectorKeys.os_bits.ToString(), bitNum.ToString());
         }

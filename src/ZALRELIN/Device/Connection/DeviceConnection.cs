@@ -160,9 +160,9 @@ namespace ZALRELIN.Device.Connection
             // paths, so no task keeps calling back into a disposed connection.
             CancelConnect();  // 取消连接任务
             base.Dispose(disposing);
-            // The flag makes repeated Dispose calls, or a later finalizer run, dispose baseInfo
-            // and raise Disposed only once.
-            if (!disposed)
+            // The flag makes repeated Dispose calls dispose baseInfo and raise Disposed only once;
+            // the finalizer does neither.
+            if (disposing && !disposed)
             {
                 disposed = true;
                 // baseInfo is disposed only if its type implements IDisposable. A null baseInfo is
@@ -767,10 +767,11 @@ namespace ZALRELIN.Device.Connection
                         OnLosted(EventArgs.Empty);  // 触发丢失事件
                     }
                 }
-                // Saved Connected arguments and the accumulated event kinds are cleared only once
-                // the outermost level closes. This happens even when replay is skipped, so stale
-                // arguments never leak into the next prevention span.
+                // Saved Connected and Disconnected arguments and the accumulated event kinds are
+                // cleared only once the outermost level closes. This happens even when replay is
+                // skipped, so stale arguments never leak into the next prevention span.
                 eventConnectedArgs = null;
+                eventDisConnectedArgs = null;
                 preventingEvents = PreventingEvents.None;                
             }
 

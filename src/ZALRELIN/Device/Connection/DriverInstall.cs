@@ -75,6 +75,7 @@ namespace ZALRELIN.Device.Connection
 
 				// 寻找INF文件
 				string tempINFpath = string.Empty;
+				bInstallSuccess = false;
 				var fileArray = Directory.GetFiles(directory, "*.inf", SearchOption.AllDirectories);
 				for (int i = 0; i < fileArray.Length; i++)
 				{
@@ -342,7 +343,7 @@ namespace ZALRELIN.Device.Connection
 				}
 			}
 
-			return true;
+			return !bMainReady;
 		}
 
 		protected override bool Process(object progress)
@@ -393,7 +394,7 @@ namespace ZALRELIN.Device.Connection
 			{
 				Trace.WriteLine("DeviceDriverInstaller: interface needs driver");
 				forDevice = false;
-				UsbInterface driverless = device.GetDriverlessInterface();
+				UsbInterface driverless = device.GetDriverlessInterface() ?? device.MainInterface;
 				hardwareId = HardwareIdHelper.GetDeviceId(driverless.HardwareId);
 				vid = driverless.VID.ToString("X4");
 				pid = driverless.PID.ToString("X4");
@@ -459,9 +460,7 @@ namespace ZALRELIN.Device.Connection
 				}
 				else
 				{
-					UsbInterface driverless = device.GetDriverlessInterface();
-					DeviceNodeStatus status = device.DriverStatus;
-					bResolved = driverless != null && status == DeviceNodeStatus.OK;
+					bResolved = !NeedInterfaceDriver(device);
 				}
 
 				ServiceAPI.getURL(_installResultService, new KeyValuePair<string, string>[]

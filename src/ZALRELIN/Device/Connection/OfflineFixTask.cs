@@ -11,6 +11,8 @@ namespace ZALRELIN.Device.Connection
 
 		private bool wasRemoved;
 
+		private System.Threading.Timer removedTimer;
+
 		public OfflineFixTask(USBDeviceConnection device)
 		{
 			this.device = device;
@@ -50,8 +52,8 @@ namespace ZALRELIN.Device.Connection
 		private void OnDeviceRemoved(object sender, EventArgs e)
 		{
 			wasRemoved = true;
-			// The timer is not kept in a field; it fires once.
-			new System.Threading.Timer(OnTimeout, null, 20000, -1);
+			// The timer is kept in a field, so it is not collected before it fires once.
+			removedTimer = new System.Threading.Timer(OnTimeout, null, 20000, -1);
 		}
 
 		public bool WasRemoved

@@ -50,7 +50,7 @@ namespace ZALRELIN.Device.Connection
 		}
 		
 		/// <summary>
-		/// Recovery works by disabling the device node and then refreshing it. Returns false when
+		/// Recovery works by restarting the device node and then refreshing it. Returns false when
 		/// the state change does not finish within 30 seconds.
 		/// </summary>
 		protected virtual bool DoFixOffline(IAsyncTaskExecution task, bool blockEvents)
@@ -65,7 +65,7 @@ namespace ZALRELIN.Device.Connection
 			}
 			try {
 				bool result = task.WaitTaskDone(DeviceInfo.DeviceNode.ChangeState(
-					DeviceNodeStateChange.Disable), 30000);
+					DeviceNodeStateChange.Restart), 30000);
 				if (result) {
 					// The one-second pause gives the system time to settle after the state change,
 					// before the node and the device info are read again.
@@ -193,6 +193,7 @@ namespace ZALRELIN.Device.Connection
 			{
 				base.OnCompleted(e);
 				CancelDriverUpdateTask();
+				m_connection.ConnectStepChanged -= new ConnectionStepChangedEventHandler(connection_ConnectStepChanged);
 			}
 
 			void connection_ConnectStepChanged(object sender, ConnectionStepChangedEventArgs e)

@@ -799,14 +799,14 @@ namespace ZALRELIN.Device.Connection {
                 if (sendUnknownDeviceInfoCallBack == null) {
                     sendUnknownDeviceInfoCallBack = SendUnkownDeviceInfoCallBack;
                 }
-                ThreadPool.QueueUserWorkItem(sendUnknownDeviceInfoCallBack, deviceInfo);
+                ThreadPool.QueueUserWorkItem(sendUnknownDeviceInfoCallBack, Tuple.Create(deviceInfo, email, comment));
                 return false;
             }
         }
 
         static void SendUnkownDeviceInfoCallBack(object state) {
-            IDeviceBaseInfo deviceInfo2 = (IDeviceBaseInfo)state;
-            bool success = SendUnkownDeviceInfoCallBack(deviceInfo2, string.Empty, string.Empty);
+            Tuple<IDeviceBaseInfo, string, string> report = (Tuple<IDeviceBaseInfo, string, string>)state;
+            bool success = SendUnkownDeviceInfoCallBack(report.Item1, report.Item2, report.Item3);
         }
 
         static bool SendUnkownDeviceInfoCallBack(IDeviceBaseInfo deviceInfo, string email, string comment) {
@@ -960,14 +960,16 @@ namespace ZALRELIN.Device.Connection {
 
         public static void CheckUpdateDriverDB() {
             if (!needCheckUpdateDriverDB) {
-                if (!isUpdatingDriverDB) {
-                    if (Configuration.BaseConfig.Instance.Drivers.AutoUpdateDriverDB) {
-                        isUpdatingDriverDB = true;
-                        if (updateDrivierDBCallBack == null) {
-                            updateDrivierDBCallBack = UpdateDrivierDBCallBack;
-                        }
-                        ThreadPool.QueueUserWorkItem(updateDrivierDBCallBack);
+                lock (blokerObj) {
+                    if (!isUpdatingDriverDB) {
+                        if (Configuration.BaseConfig.Instance.Drivers.AutoUpdateDriverDB) {
+                            isUpdatingDriverDB = true;
+                            if (updateDrivierDBCallBack == null) {
+                                updateDrivierDBCallBack = UpdateDrivierDBCallBack;
+                            }
+                            ThreadPool.QueueUserWorkItem(updateDrivierDBCallBack);
 
+                        }
                     }
                 }
             }
