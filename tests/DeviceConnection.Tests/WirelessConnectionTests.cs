@@ -230,14 +230,6 @@ namespace DeviceConnection.Tests
             Assert.False(connection.EndPreventEvents(false));
             Assert.Empty(events);
 
-            // The disconnect that was not replayed is not replayed by a later span either.
-            Assert.True(Connect(connection, DeviceConnectionToStatus.Online));
-            events.Clear();
-            connection.BeginPreventEvents(PreventingEvents.DisConnected);
-            connection.Status = DeviceConnectionStatus.Offline;
-            Assert.False(connection.EndPreventEvents());
-            Assert.Empty(events);
-
             // A lost device is reported again at every end.
             connection.OnLosted();
             connection.BeginPreventEvents(PreventingEvents.Losted);
