@@ -1,4 +1,3 @@
-using A;
 using System;
 using System.Globalization;
 using System.IO;
@@ -44,12 +43,12 @@ namespace DeviceConnection
 				}
 				if (index < 0)
 				{
-					return TWB.I;
+					return null;
 				}
 				index += 15;
 				if (text[index] == 'n' || text[index] == 'N')
 				{
-					return TWB.I;
+					return null;
 				}
 				string s = text.Substring(index, 16);
 				long value = long.Parse(s, NumberStyles.HexNumber);

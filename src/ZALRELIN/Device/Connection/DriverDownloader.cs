@@ -70,7 +70,7 @@ namespace ZALRELIN.Device.Connection
                 _FileName = Path.Combine(driverDir, _PackageInfo.DriverFileName);
 
                 IAsyncTask getPackageTask = DownloadService.Instance.Downloads.Create(driverDir, _PackageInfo.DriverFileName,
-                    _PackageInfo.DriverId, string.Empty, DownloadOptions.FirstCache, A.CDB.I);
+                    _PackageInfo.DriverId, string.Empty, DownloadOptions.FirstCache, null);
                 // The download takes progress from 0.1 up to 0.8, under the driver's name.
                 success = ExecuteTask(getPackageTask, StringTable.Get(15), (TaskStep)3, 
                     _PackageInfo.Name, 0.8);
@@ -94,7 +94,7 @@ namespace ZALRELIN.Device.Connection
 
             if (success)
             {
-                _UpdateSource = new ResourceCopySync(_PackageInfo, _FileName, null, A.CDB.I);
+                _UpdateSource = new ResourceCopySync(_PackageInfo, _FileName, null, null);
                 bool success1 = ExecuteTask(_UpdateSource, string.Empty, (TaskStep)4,
                     _PackageInfo.Name, minValue);
 

@@ -1,4 +1,3 @@
-using A;
 using DeviceConnection;
 using System;
 using ZALRELIN.Common;
@@ -56,7 +55,7 @@ namespace ZALRELIN.Device.Connection
 					if (downloadEnabled)
 					{
 						ConnectionDataCollector.SetStepInfo(device, ConnectionDataCollectorKeys.Step_General_DownDriver, 0, StringTable.Get(8777));
-						DriverDownloader download = new DriverDownloader(device, capabilities, source, null, CDB.I);
+						DriverDownloader download = new DriverDownloader(device, capabilities, source, null, null);
 						bool downloaded = ExecuteTask(download, string.Empty, TaskStep.None, 0.4);
 						// When the first source yields a remote driver, the loop jumps ahead so the
 						// increment continues past DriverSource.Vendor.
@@ -77,7 +76,7 @@ namespace ZALRELIN.Device.Connection
 							}
 							ConnectionDataCollector.SetStepInfo(device, ConnectionDataCollectorKeys.Step_General_DownDriver, 0, StringTable.Get(1115));
 							ConnectionDataCollector.SetStepInfo(device, ConnectionDataCollectorKeys.Step_General_InstallDriver, 0, StringTable.Get(8777));
-							DeviceSoftwareLoader install = new DeviceSoftwareLoader(device, download.PackageInfo, windowHandle, null, CDB.I);
+							DeviceSoftwareLoader install = new DeviceSoftwareLoader(device, download.PackageInfo, windowHandle, null, null);
 							// All install tasks share one static queue, so installs from several
 							// devices go through it together.
 							bool queued = installQueue.Add(install);
@@ -85,7 +84,7 @@ namespace ZALRELIN.Device.Connection
 							if (!installed)
 							{
 								int errorCode = install.WaitResult(0).ErrorCode;
-								ConnectionDataCollector.SetStepInfo(device, ConnectionDataCollectorKeys.Step_General_InstallDriver, 1, NWB.I(StringTable.Get(8788), errorCode));
+								ConnectionDataCollector.SetStepInfo(device, ConnectionDataCollectorKeys.Step_General_InstallDriver, 1, StringTable.Get(8788) + errorCode);
 							}
 							else
 							{
@@ -108,7 +107,7 @@ namespace ZALRELIN.Device.Connection
 					if (!driversReady && cloudEnabled && device.Status != DeviceConnectionStatus.Ready && device.Status != DeviceConnectionStatus.Online && (device.ConnectPrepareCheck() & DeviceConnectPrepareStatus.DeviceInterfaceOk) == DeviceConnectPrepareStatus.DeviceInterfaceOk)
 					{
 						ConnectionDataCollector.SetStepInfo(device, ConnectionDataCollectorKeys.Step_Cloud_InstallDriver, 1, StringTable.Get(8837));
-						CloudDriverInstallTask cloudInstall = new CloudDriverInstallTask(device, capabilities, windowHandle, null, CDB.I);
+						CloudDriverInstallTask cloudInstall = new CloudDriverInstallTask(device, capabilities, windowHandle, null, null);
 						installed = ExecuteTask(cloudInstall, string.Empty, TaskStep.SearchDriver, 0.4);
 						ConnectionDataCollector.SetStepInfo(device, ConnectionDataCollectorKeys.Step_Cloud_InstallDriver, (!installed) ? 0 : 1, ErrorMessage);
 					}

@@ -1,4 +1,3 @@
-using A;
 using DeviceConnection;
 using System;
 using System.IO;
