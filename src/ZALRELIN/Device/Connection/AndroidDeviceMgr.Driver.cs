@@ -133,11 +133,10 @@ namespace ZALRELIN.Device.Connection
             }
 
             string driverFileName = Path.Combine(DriverPath, StepInfo.DriverFileName);
-            IAsyncTask task2 = OtherHelper.CreateToolTaskDonothing(_wndOwner,
+            IAsyncTask task = OtherHelper.CreateToolTaskDonothing(_wndOwner,
               Consts.PnPUtilExeName, string.Format("/add-driver \"{0}\" {1}", driverFileName, driverArgs));
 
-            bool bRet = ExecuteTask(task2);
-            return bRet;
+            return ExecuteTask(task);
 
         }
 

@@ -102,7 +102,7 @@ namespace ZALRELIN.Device.Connection
                 }
 
                 AsyncTask task = new AsyncTask(m_handerSubmit, null);
-                bool bRet = task.Start();
+                task.Start();
             }
         }
 

@@ -447,7 +447,7 @@ namespace ZALRELIN.Device.Connection
         protected virtual bool DoShutdown(IAsyncTaskExecution task, DeviceShutdownKind kind)
         {
             // 检查是否未阻止关机或重启并记录重启请求
-            var notPreventing = CheckAndRecordRebootNotPreventing(kind);
+            CheckAndRecordRebootNotPreventing(kind);
 
             return false;
         }
@@ -489,8 +489,8 @@ namespace ZALRELIN.Device.Connection
             // subscribers can reach it while it runs.
             connectingTask = task;
             // 执行连接任务
-            Boolean succeed = ConnectionScheduler.Add(task);
-            succeed = task.Start();
+            ConnectionScheduler.Add(task);
+            task.Start();
             return task;
         }
 
@@ -509,7 +509,7 @@ namespace ZALRELIN.Device.Connection
             AsyncTask task = GetWaitReadyTask(expectState, options, completed, userState);
             task.StepChanged += OnTaskStepChanged;
             // 执行等待准备任务
-            Boolean succeed = task.Start();
+            task.Start();
             return task;
         }
 
@@ -524,7 +524,7 @@ namespace ZALRELIN.Device.Connection
             // 组织异步任务
             AsyncTask task = GetRetryAuthTask(completed, userState);
             // 执行验证任务
-            Boolean succeed = task.Start();
+            task.Start();
             return task;
         }
 
@@ -539,7 +539,7 @@ namespace ZALRELIN.Device.Connection
             // 组织异步任务
             AsyncTask task = GetDisConnectTask(completed, userState);
             // 执行设备断开任务
-            Boolean succeed = task.Start();
+            task.Start();
             return task;
         }
 
@@ -555,7 +555,7 @@ namespace ZALRELIN.Device.Connection
             // 组织异步任务
             AsyncTask task = GetEjectTask(options, completed, userState);
             // 执行设备推出任务
-            Boolean succeed = task.Start();
+            task.Start();
             return task;
         }
 
@@ -571,7 +571,7 @@ namespace ZALRELIN.Device.Connection
             // 组织异步任务
             AsyncTask task = GetShutdownTask(kind, completed, userState);
             // 执行关机或重启任务
-            Boolean succeed = task.Start();
+            task.Start();
             return task;
         }
 
@@ -590,7 +590,7 @@ namespace ZALRELIN.Device.Connection
             // caller is showing.
             if (Status != DeviceConnectionStatus.NeedDrivers && Status != DeviceConnectionStatus.NeedUpdateDrivers)
             {
-                bool changing = task.OnStepChanging("WaitReadyStepName", TaskStep.DeviceConnecting);
+                task.OnStepChanging("WaitReadyStepName", TaskStep.DeviceConnecting);
             }
             bool result = DoWaitReady(task, expectState, options);
             // The reference is cleared after the wait, whatever its result, so a later
@@ -655,7 +655,7 @@ namespace ZALRELIN.Device.Connection
         public IAsyncTask StartTcpListen(System.Net.IPEndPoint host, SyncCompletedHandler completed, Object userState)
         {
             AsyncTask task = this.GetStartTcpListenTask(host, completed, userState);
-            bool succeed = task.Start();
+            task.Start();
             return task;
         }
 
@@ -665,7 +665,7 @@ namespace ZALRELIN.Device.Connection
         public IAsyncTask StopTcpListen(SyncCompletedHandler completed, Object userState)
         {
             AsyncTask task = this.GetStopTcpListenTask(completed, userState);
-            bool succeed = task.Start();
+            task.Start();
             return task;
         }
 

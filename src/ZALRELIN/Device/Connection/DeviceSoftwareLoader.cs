@@ -46,7 +46,6 @@ namespace ZALRELIN.Device.Connection {
                 _connection.BeginPreventEvents(PreventingEvents.All);
 
                 try {
-                    string uri = device.DeviceNode.Id;
                     // Enabling the device node takes 0.1 and the rest is shared evenly. With 3
                     // steps each gets (1 - 0.1) / 3 = 0.3. With none, the share is infinite but
                     // never used.

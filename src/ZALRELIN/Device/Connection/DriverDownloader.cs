@@ -127,7 +127,7 @@ namespace ZALRELIN.Device.Connection
                     _PackageInfo.SVID));
                 if (dir.Exists)
                 {
-                    bool deleted = FileUtils.SafeDeleteDirectory(dir.FullName, false, 3);
+                    FileUtils.SafeDeleteDirectory(dir.FullName, false, 3);
                 }
             }
             return success1;

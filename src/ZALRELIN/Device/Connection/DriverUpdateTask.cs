@@ -79,7 +79,7 @@ namespace ZALRELIN.Device.Connection
 							DeviceSoftwareLoader install = new DeviceSoftwareLoader(device, download.PackageInfo, windowHandle, null, null);
 							// All install tasks share one static queue, so installs from several
 							// devices go through it together.
-							bool queued = installQueue.Add(install);
+							installQueue.Add(install);
 							installed = ExecuteTask(install, StringTable.Get(693), TaskStep.InstallDriver, download.PackageInfo.Name, 0.4);
 							if (!installed)
 							{
@@ -92,7 +92,7 @@ namespace ZALRELIN.Device.Connection
 							}
 							// The downloaded files are removed whether or not the install
 							// succeeded.
-							bool cleaned = download.CancelTask(this);
+							download.CancelTask(this);
 						}
 					}
 				}
@@ -131,7 +131,7 @@ namespace ZALRELIN.Device.Connection
 				}
 				if (base.CanContinue)
 				{
-					bool notified = device.DriverInitialize(this, installed);
+					device.DriverInitialize(this, installed);
 				}
 			}
 			if ((capabilities & DeviceConnectPrepareStatus.AllWareOk) == DeviceConnectPrepareStatus.AllWareOk)

@@ -35,7 +35,7 @@ namespace ZALRELIN.Device.Connection
 			{
 				device.Plugged -= OnDeviceArrived;
 				device.Losted -= OnDeviceRemoved;
-				bool resumed = device.EndPreventEvents(true);
+				device.EndPreventEvents(true);
 			}
 		}
 

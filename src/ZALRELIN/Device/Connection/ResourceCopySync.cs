@@ -1,7 +1,6 @@
 using DeviceConnection;
 using System;
 using System.IO;
-using System.Threading;
 using ICSharpCode.SharpZipLib.Zip;
 using ZALRELIN.Common;
 using ZALRELIN.Configuration;
@@ -41,25 +40,18 @@ namespace ZALRELIN.Device.Connection
 			string root = Path.Combine(BaseConfig.Instance.Drivers.DriversPath, file.SVID);
 			// The seed is advanced under a lock so that concurrent copies get different folder
 			// numbers.
-			object lockObject = seedLock;
-			Monitor.Enter(lockObject);
 			int number;
-			try
+			lock (seedLock)
 			{
 				number = new Random(seed).Next();
 				seed = number;
-			}
-			finally
-			{
-				Monitor.Exit(lockObject);
 			}
 			extractPath = Path.Combine(root, Path.GetFileNameWithoutExtension(file.DriverFileName) + number.ToString());
 			// If the first password makes the zip library throw, the archive is extracted again
 			// with the second password.
 			try
 			{
-				bool extracted = Extract(BaseConfig.Instance.Drivers.DriverZipPassword);
-				return extracted;
+				return Extract(BaseConfig.Instance.Drivers.DriverZipPassword);
 			}
 			catch (ZipException)
 			{

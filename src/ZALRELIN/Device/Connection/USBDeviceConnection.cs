@@ -465,7 +465,7 @@ namespace ZALRELIN.Device.Connection
 			{
 				// The result is ignored. This is only a bounded wait for pending installations to
 				// settle.
-				bool e = m_connection.WaitForPendingInstallEvents(this, msec);
+				m_connection.WaitForPendingInstallEvents(this, msec);
 			}
 
 

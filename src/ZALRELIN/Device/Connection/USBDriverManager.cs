@@ -33,7 +33,6 @@ namespace ZALRELIN.Device.Connection {
 
         [SuppressMessage("Microsoft.Usage", "CA1806:DoNotIgnoreMethodResults", MessageId = "System.Int32.TryParse(System.String,System.Int32@)", Justification = "not null")]
         public static USBDriverInfo GetGeneralDriverInfo(IUSBDeviceBaseInfo deviceInfo, DeviceConnectPrepareStatus prepareStatus) {
-            string id = deviceInfo.Id;
             int vid = deviceInfo.DeviceNode.VID;
             int pid = deviceInfo.DeviceNode.PID;
 
@@ -49,10 +48,8 @@ namespace ZALRELIN.Device.Connection {
         }
 
         static USBDriverInfo GenProcessIOSDriver(IUSBDeviceBaseInfo deviceInfo, DeviceConnectPrepareStatus prepareStatus) {
-            string id = deviceInfo.Id;
             int vid = deviceInfo.DeviceNode.VID;
             int pid = deviceInfo.DeviceNode.PID;
-            AndroidOSPlatform  os = (AndroidOSPlatform)deviceInfo.OSPlatform;
 
             string archiveFileName = driverArchiveFileName;
             string promotedDriverPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Syromex.Forms.SimpleApplication.ExecutablePath),
@@ -88,10 +85,8 @@ namespace ZALRELIN.Device.Connection {
         }
 
         static USBDriverInfo GenProcessAndroidDriver(IUSBDeviceBaseInfo deviceInfo, DeviceConnectPrepareStatus prepareStatus) {
-            string id = deviceInfo.Id;
             int vid = deviceInfo.DeviceNode.VID;
             int pid = deviceInfo.DeviceNode.PID;
-            AndroidOSPlatform os = (AndroidOSPlatform)deviceInfo.OSPlatform;
 
             string promotedDriverPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Syromex.Forms.SimpleApplication.ExecutablePath),
                 @"Drivers\driver_ios.inf");
@@ -385,7 +380,7 @@ namespace ZALRELIN.Device.Connection {
                                             displayName = row["device_display_name"].ToString();
                                         }
                                         DriverDBPlatform aos = (DriverDBPlatform)row["AndroidOSPlatform"];
-                                        if ((int)aos != 0) {
+                                        if (aos != DriverDBPlatform.UnKnown) {
                                             USBDeviceBaseInfo info = new USBDeviceBaseInfo(devinfo, displayName, row["Manufacturer"].ToString(),
                                                 smallicon, row["ModelId"].ToString(), ConvertFromDriverDBPlatform(aos), largeicon, row["OtherInfo"].ToString(), false);
                                             if (String.IsNullOrEmpty(info.FriendlyName)) {
@@ -560,7 +555,7 @@ namespace ZALRELIN.Device.Connection {
                     if (!helper.Exists) {
                         String sql = "create table device_history (Device_IID ntext PRIMARY KEY NOT NULL ON CONFLICT ROLLBACK, Manufacturer ntext, CommonName ntext,"
                         + "ModelId ntext, AndroidOSPlatform int default 0, large_icon ntext, small_icon ntext, OtherInfo ntext, device_display_name ntext, last_update_time datetime default CURRENT_TIMESTAMP)";
-                        int result = helper.ExecuteNonQuery(sql);
+                        helper.ExecuteNonQuery(sql);
 
                         Configuration.BaseConfig.Instance.Drivers.HistoryTableAltered = true;
                     }
@@ -582,19 +577,19 @@ namespace ZALRELIN.Device.Connection {
 
         static void AltorDeviceHistoryDatabase(Common.Data.SqliteHelper helper, DataTable historyTable, String tableName) {
             if (!historyTable.Columns.Contains("large_icon")) {
-                bool sucesssful = providerAddNewColumn(helper, tableName, "large_icon");
+                providerAddNewColumn(helper, tableName, "large_icon");
             }
 
             if (!historyTable.Columns.Contains("small_icon")) {
-                bool sucesssful = providerAddNewColumn(helper, tableName, "small_icon");
+                providerAddNewColumn(helper, tableName, "small_icon");
             }
 
             if (!historyTable.Columns.Contains("device_display_name")) {
-                bool sucesssful = providerAddNewColumn(helper, tableName, "device_display_name");
+                providerAddNewColumn(helper, tableName, "device_display_name");
             }
 
             if (!historyTable.Columns.Contains("CommonName")) {
-                bool sucesssful = providerAddNewColumn(helper, tableName, "CommonName");
+                providerAddNewColumn(helper, tableName, "CommonName");
             }
         }
 
@@ -702,7 +697,7 @@ namespace ZALRELIN.Device.Connection {
                             SQLiteParameter smallicon1 = new SQLiteParameter("@Small_icon", smallicon);
                             SQLiteParameter demo = new SQLiteParameter("@OtherInfo", displayName);
                             SQLiteParameter devicedisplayname1 = new SQLiteParameter("@device_display_name", devicedisplayname);
-                            int insertcount = helper.ExecuteNonQuery(insertsql, dev_id, vendername, devicename, model, androidplatform, largeicon, smallicon1, demo, devicedisplayname1);
+                            helper.ExecuteNonQuery(insertsql, dev_id, vendername, devicename, model, androidplatform, largeicon, smallicon1, demo, devicedisplayname1);
                         }
                         else {
                             String updatesql = "update device_history set Manufacturer=@VenderName, CommonName=@DeviceName, modelid=@Model, AndroidOSPlatform=@AndroidOSPlatform, large_icon=@Large_icon, small_icon=@Small_icon,OtherInfo=@OtherInfo, device_display_name=@device_display_name where Device_IID=@dev_id";
@@ -714,7 +709,7 @@ namespace ZALRELIN.Device.Connection {
                             SQLiteParameter smallicon2 = new SQLiteParameter("@Small_icon", smallicon);
                             SQLiteParameter demo2 = new SQLiteParameter("@OtherInfo", displayName);
                             SQLiteParameter devicedisplayname2 = new SQLiteParameter("@device_display_name", devicedisplayname);
-                            int updatecount = helper.ExecuteNonQuery(updatesql, vendername1, devicename2, model2, androidplatform2, largeicon2, smallicon2, demo2, devicedisplayname2, dev_id);
+                            helper.ExecuteNonQuery(updatesql, vendername1, devicename2, model2, androidplatform2, largeicon2, smallicon2, demo2, devicedisplayname2, dev_id);
                         }
                     }
                 }
@@ -806,7 +801,7 @@ namespace ZALRELIN.Device.Connection {
 
         static void SendUnkownDeviceInfoCallBack(object state) {
             Tuple<IDeviceBaseInfo, string, string> report = (Tuple<IDeviceBaseInfo, string, string>)state;
-            bool success = SendUnkownDeviceInfoCallBack(report.Item1, report.Item2, report.Item3);
+            SendUnkownDeviceInfoCallBack(report.Item1, report.Item2, report.Item3);
         }
 
         static bool SendUnkownDeviceInfoCallBack(IDeviceBaseInfo deviceInfo, string email, string comment) {
@@ -998,7 +993,7 @@ namespace ZALRELIN.Device.Connection {
                 if (tempFile.Exists) {
                     try {
                         lock(blokerObj) {
-                            FileInfo driverFile = tempFile.CopyTo(dataPath, true);
+                            tempFile.CopyTo(dataPath, true);
                             tempFile.Delete();
                             hasNewDriverDbData = false;
                         }
