@@ -103,7 +103,7 @@ namespace ZALRELIN.Device.Connection
                     // A failed install whose task reports error code 1 is treated as needing a
                     // reboot; the step still returns false, and NeedReboot is set for the caller
                     // to read.
-                    if (!bRet && task.WaitResult(-1).ErrorCode == 1)
+                    if (!bRet && task.WaitResult(System.Threading.Timeout.Infinite).ErrorCode == 1)
                     {
                         m_bAdbInterfaceNeedReboot = true;
                     }

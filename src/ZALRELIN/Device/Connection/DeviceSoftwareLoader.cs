@@ -112,8 +112,8 @@ namespace ZALRELIN.Device.Connection {
             }
             else if (categroy.ForceInstall) {
                 // ForceInstall skips installation only when NotNeed is set, the current status
-                // is the enum default and the expected interface is found.
-                needStep = !(categroy.NotNeed && currentStatus == default(DeviceNodeStatus) &&
+                // is OK and the expected interface is found.
+                needStep = !(categroy.NotNeed && currentStatus == DeviceNodeStatus.OK &&
                              device.FindExpectInterface() != null);
                 uri = device.Id;
                 result = LoaderCore(device, categroy, v, uri, needStep);
@@ -129,12 +129,11 @@ namespace ZALRELIN.Device.Connection {
                 }
 
                 if (instance != null) {
-                    // Skipped only when NotNeed is set and the interface's status is the enum
-                    // default.
-                    needStep = !(categroy.NotNeed && orignalStatus == default(DeviceNodeStatus));
+                    // Skipped only when NotNeed is set and the interface's status is OK.
+                    needStep = !(categroy.NotNeed && orignalStatus == DeviceNodeStatus.OK);
                     uri = instance.Id;
                     if (device.DeviceNode == instance) {
-                        if (instance.Status == default(DeviceNodeStatus)) {
+                        if (instance.Status == DeviceNodeStatus.OK) {
                             // Sets NotNeed on the shared step object, so the flag persists for
                             // later use of the step.
                             categroy.NotNeed = true;
@@ -161,11 +160,11 @@ namespace ZALRELIN.Device.Connection {
                 result = ExecuteTask(installer, string.Empty, TaskStep.None, percent);
 
                 // After a ForceInstall install, polls every 500 ms for up to 20 s while the
-                // expected interface's status stays -1. The TickCount difference is still correct
+                // expected interface's status stays Unknown. The TickCount difference is still correct
                 // when the counter wraps.
                 if (result && categroy.ForceInstall) {
                     int count = Environment.TickCount;
-                    while (Environment.TickCount - count < 20 * 1000 && (int)device.ExpectInterfaceStatus == -1) {
+                    while (Environment.TickCount - count < 20 * 1000 && device.ExpectInterfaceStatus == DeviceNodeStatus.Unknown) {
                         Sleep(500);
                     }
                 }

@@ -37,7 +37,7 @@ namespace ZALRELIN.Device.Connection
             IUSBDeviceBaseInfo keyBytePair = _Connection.DeviceInfo;
             // The package lookup runs after this step is reported; a null result ends the task
             // with an error message and false.
-            OnStepChanging(StringTable.Get(2200), (TaskStep)2);
+            OnStepChanging(StringTable.Get(2200), TaskStep.SearchDriver);
             _PackageInfo = USBDriverManager.GetGeneralDriverInfo(keyBytePair, _DeviceDriverType);
 
             if (_PackageInfo == null)
@@ -72,7 +72,7 @@ namespace ZALRELIN.Device.Connection
                 IAsyncTask getPackageTask = DownloadService.Instance.Downloads.Create(driverDir, _PackageInfo.DriverFileName,
                     _PackageInfo.DriverId, string.Empty, DownloadOptions.FirstCache, null);
                 // The download takes progress from 0.1 up to 0.8, under the driver's name.
-                success = ExecuteTask(getPackageTask, StringTable.Get(15), (TaskStep)3, 
+                success = ExecuteTask(getPackageTask, StringTable.Get(15), (TaskStep)ConnectionStep.DownloadDriver, 
                     _PackageInfo.Name, 0.8);
 
                 minValue = 0.1;
@@ -95,7 +95,7 @@ namespace ZALRELIN.Device.Connection
             if (success)
             {
                 _UpdateSource = new ResourceCopySync(_PackageInfo, _FileName, null, null);
-                bool success1 = ExecuteTask(_UpdateSource, string.Empty, (TaskStep)4,
+                bool success1 = ExecuteTask(_UpdateSource, string.Empty, TaskStep.Decompress,
                     _PackageInfo.Name, minValue);
 
                 if (!success1)

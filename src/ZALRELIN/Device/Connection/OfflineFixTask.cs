@@ -53,7 +53,7 @@ namespace ZALRELIN.Device.Connection
 		{
 			wasRemoved = true;
 			// The timer is kept in a field, so it is not collected before it fires once.
-			removedTimer = new System.Threading.Timer(OnTimeout, null, 20000, -1);
+			removedTimer = new System.Threading.Timer(OnTimeout, null, 20000, System.Threading.Timeout.Infinite);
 		}
 
 		public bool WasRemoved

@@ -284,9 +284,8 @@ namespace ZALRELIN.Device.Connection
 					int tryTimes = 0;
 					bool okay = false;
 					// The first pass always runs. Later passes continue only while the status is
-					// not the default value, which stands for a state from which retrying is
-					// pointless.
-					while (CanContinue && !okay && (tryTimes == 0 || m_connection.Status != default(DeviceConnectionStatus))) {
+					// not Unplug, a state from which retrying is pointless.
+					while (CanContinue && !okay && (tryTimes == 0 || m_connection.Status != DeviceConnectionStatus.Unplug)) {
 						tryTimes++;
 						OnProgress(5);
 						double driversPercent = 1.0; // Drivers task 占总体的百分比
@@ -373,9 +372,9 @@ namespace ZALRELIN.Device.Connection
 							if (IsCancelled) {
 								break;
 							}
-							// Connecting is restored only if the wait has not set the default
-							// status, which would end the loop.
-							if (m_connection.Status != default(DeviceConnectionStatus)) {
+							// Connecting is restored only if the wait has not set Unplug, which
+							// would end the loop.
+							if (m_connection.Status != DeviceConnectionStatus.Unplug) {
 								m_connection.Status = DeviceConnectionStatus.Connecting;
 							}
 							OnStepChanging(R.ConnStepDetectingWorkingMode, TaskStep.DetectingWorkingMode);
@@ -392,7 +391,7 @@ namespace ZALRELIN.Device.Connection
 						// node is available. It runs in the background, weighted at half of the
 						// progress.
 						if (!IsCancelled && !skipDrivers) {
-							if (m_connection.Status != default(DeviceConnectionStatus)) {
+							if (m_connection.Status != DeviceConnectionStatus.Unplug) {
 								if ((prepStatus & DeviceConnectPrepareStatus.AllWareOk)
 								    != DeviceConnectPrepareStatus.AllWareOk) {
 									if (devNode != null) {
@@ -452,7 +451,7 @@ namespace ZALRELIN.Device.Connection
 					ConnectionDataCollector.EndConnect(m_connection, m_connection.Status, IsCancelled);
 					if (m_connection.Status == DeviceConnectionStatus.Online) {
 						if (m_connection.DeviceInfo.OSPlatform != MobilePlatformID.Unknown
-						    && (int)m_connection.DeviceInfo.OSPlatform != 128) {
+						    && m_connection.DeviceInfo.OSPlatform != MobilePlatformID.iPod) {
 							new GetBlackWhiteListTask(m_connection.DeviceInfo.Id, m_connection.DeviceInfo.Brand, m_connection.DeviceInfo.Model).Start();
 						}
 					}

@@ -121,10 +121,10 @@ namespace ZALRELIN.Device.Connection {
 
                 bool needComSteps = true;
                 switch (vid) {
-                    case 0x18D1:
+                    case (int)AndroidVenderIds.Google:
                         needComSteps = false;
                         break;
-                    case 0x4E8:
+                    case (int)AndroidVenderIds.Samsung:
                         if (needModifyDeviceNode) {
                             DriverSetupStep preStep = new DriverSetupStep(0, 0, "/m32 HTCMdmSer2K.inf \"HTC USB MDM Companion Device\"", String.Empty, false, true, forceInstallDriver, true);
                             steps.Add(preStep);
@@ -137,7 +137,7 @@ namespace ZALRELIN.Device.Connection {
                         }
                         needComSteps = false;
                         break;
-                    case 0x1004:
+                    case (int)AndroidVenderIds.LGE:
                         if (pid == 0x633E || pid == 0x633F) {
                             DriverSetupStep preStep = new DriverSetupStep(0, 0, "Stop/remove device", String.Empty, false, true, forceInstallDriver, true);
                             steps.Add(preStep);
@@ -151,25 +151,25 @@ namespace ZALRELIN.Device.Connection {
                             steps.Add(preStep);
                         }
                         break;
-                    case 0x409:
+                    case (int)AndroidVenderIds.NEC:
                         DriverSetupStep preStep3 = new DriverSetupStep(0, 0, "\"Rename usbser.sys to yldmser2k.sys\"", String.Empty, false, true, forceInstallDriver, true);
                         steps.Add(preStep3);
                         break;
-                    case 0x22B8:
+                    case (int)AndroidVenderIds.Moto:
                         if (!needModifyDeviceNode) {
                             DriverSetupStep preStep4 = new DriverSetupStep(0, 0, "\"Rename usbser.sys to yldmser2k.sys\"", String.Empty, false, false, forceInstallDriver, true);
                             steps.Add(preStep4);
                         }
                         break;
-                    case 0x4DD:
+                    case (int)AndroidVenderIds.Sharp:
                         DriverSetupStep preStep5 = new DriverSetupStep(0, 0, "\"Rename usbser.sys to usbser.sys.val\"", String.Empty, false, true, forceInstallDriver, true);
                         steps.Add(preStep5);
                         break;
-                    case 0x19D2:
+                    case (int)AndroidVenderIds.ZTE:
                         DriverSetupStep preStep8 = new DriverSetupStep(0, 0, "PreInstall64-vista.exe", String.Empty, false, false, forceInstallDriver, true);
                         steps.Add(preStep8);
                         break;
-                    case 0xB05:
+                    case (int)AndroidVenderIds.Asus:
                         if (pid == 0x4D0F) {
                             DriverSetupStep preStep9 = new DriverSetupStep(0, 0, "InstallUsbDriver.exe", String.Empty, false, false, forceInstallDriver, true);
                             steps.Add(preStep9);
@@ -179,7 +179,7 @@ namespace ZALRELIN.Device.Connection {
                                  (int)Common.OSUtils.OSVersion, (int)Common.OSUtils.OSBits, steps.ToArray());
                         }
                         break;
-                    case 0x10A9:
+                    case (int)AndroidVenderIds.Pantech:
                         DriverSetupStep preStep10 = new DriverSetupStep(0, 0, "PreInstall32-xp.exe", String.Empty, false, true, forceInstallDriver, true);
                         steps.Add(preStep10);
                         break;
@@ -469,7 +469,7 @@ namespace ZALRELIN.Device.Connection {
             }
 
             AndroidOSPlatform os = AndroidOSPlatform.UnKnown;
-            if (devinfo.VID == 0x5AC) {
+            if (devinfo.VID == (int)IOSVenderIds.Apple) {
                 os = AndroidOSPlatform.IOS;
             }
 
