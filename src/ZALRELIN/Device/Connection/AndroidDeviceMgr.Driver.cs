@@ -3,7 +3,6 @@ using ZALRELIN.Device.Driver;
 using ZALRELIN.Device.Connection.Config;
 using System.IO;
 using ZALRELIN.Utility;
-using DriverPlatform = ZALRELIN.Device.Connection.DriverDBPlatform;
 
 namespace ZALRELIN.Device.Connection
 {
@@ -15,13 +14,13 @@ namespace ZALRELIN.Device.Connection
     {
         USBDriverInfo m_info;
         DriverSetupStep m_step;
-        bool m_bAdbInterfaceNeedReboot;
+        bool m_bNeedReboot;
         IntPtr _wndOwner;
-        DriverPlatform platform;
+        DriverDBPlatform platform;
         string m_DeviceId;
 
         public DriverInstallerTask(USBDriverInfo info, DriverSetupStep step,
-            IntPtr wndOwner, string deviceid, DriverPlatform devicePlatform)
+            IntPtr wndOwner, string deviceid, DriverDBPlatform devicePlatform)
         {
             m_step = step;
             m_info = info;
@@ -32,7 +31,7 @@ namespace ZALRELIN.Device.Connection
 
         protected override bool OnWork(object workUserState)
         {
-            bool b = true;
+            bool installed;
             System.IO.FileInfo fi = new System.IO.FileInfo(m_step.DriverFileName);
             // The driver file's extension picks the method: ".msi" installs the driver straight to
             // the device's hardware, ".inf" goes to the driver store through PnPUtil, and anything
@@ -40,20 +39,20 @@ namespace ZALRELIN.Device.Connection
             switch (fi.Extension.ToLower())
             {
                 case ".msi":
-                    b = ProcessExeDriverInstaller(m_DeviceId);
+                    installed = ProcessExeDriverInstaller(m_DeviceId);
                     break;
 
                 case ".inf":
-                    b = ProcessInfDriverInstaller(m_DeviceId);
+                    installed = ProcessInfDriverInstaller(m_DeviceId);
                     break;
 
                 case ".exe":
                 default:
-                    b = ProcessCommonExeInstaller(m_DeviceId);
+                    installed = ProcessCommonExeInstaller(m_DeviceId);
                     break;
             }
 
-            return b;
+            return installed;
         }
 
         static bool _bInitExtractDriver = false;
@@ -105,7 +104,7 @@ namespace ZALRELIN.Device.Connection
                     // to read.
                     if (!bRet && task.WaitResult(System.Threading.Timeout.Infinite).ErrorCode == 1)
                     {
-                        m_bAdbInterfaceNeedReboot = true;
+                        m_bNeedReboot = true;
                     }
                     return bRet;
                 }
@@ -155,7 +154,7 @@ namespace ZALRELIN.Device.Connection
             get { return m_info.DriverPath; }
         }
 
-        public DriverPlatform DriverPlatform
+        public DriverDBPlatform DriverPlatform
         {
             get { return platform; }
         }
@@ -165,8 +164,8 @@ namespace ZALRELIN.Device.Connection
         /// </summary>
         public bool NeedReboot
         {
-            get { return m_bAdbInterfaceNeedReboot; }
-            protected set { this.m_bAdbInterfaceNeedReboot = value; }
+            get { return m_bNeedReboot; }
+            protected set { this.m_bNeedReboot = value; }
         }
     }
 }

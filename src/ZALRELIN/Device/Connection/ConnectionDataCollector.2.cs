@@ -33,7 +33,7 @@ namespace ZALRELIN.Device.Connection
             InitConnectionDataCollector();
         }
 
-        static SyncCompletedHandler m_handerSubmit;
+        static SyncCompletedHandler m_handlerClearLogFiles;
 
         string m_strVersion = "3.0.12310.1001";
         string m_strStepName = string.Empty;
@@ -96,12 +96,12 @@ namespace ZALRELIN.Device.Connection
             {
                 m_bInited = true;
 
-                if (null == m_handerSubmit)
+                if (null == m_handlerClearLogFiles)
                 {
-                    m_handerSubmit = new SyncCompletedHandler(OnClearLogFiles);
+                    m_handlerClearLogFiles = new SyncCompletedHandler(OnClearLogFiles);
                 }
 
-                AsyncTask task = new AsyncTask(m_handerSubmit, null);
+                AsyncTask task = new AsyncTask(m_handlerClearLogFiles, null);
                 task.Start();
             }
         }
@@ -232,21 +232,21 @@ namespace ZALRELIN.Device.Connection
         {
             try
             {
-                DirectoryInfo TheFolder = new DirectoryInfo(Path.GetDirectoryName(dir));
+                DirectoryInfo folder = new DirectoryInfo(Path.GetDirectoryName(dir));
 
-                if (null != TheFolder)
+                if (null != folder)
                 {
                     //遍历文件夹
-                    FileInfo[] fileList = TheFolder.GetFiles();
+                    FileInfo[] fileList = folder.GetFiles();
                     var deletedDate = DateTime.Now.AddDays(-7);
 
-                    foreach (FileInfo fileTmp in fileList)
+                    foreach (FileInfo file in fileList)
                     {
-                        if (fileTmp.LastWriteTime < deletedDate)
+                        if (file.LastWriteTime < deletedDate)
                         {
                             try
                             {
-                                File.Delete(fileTmp.FullName);
+                                File.Delete(file.FullName);
                             }
                             catch
                             {

@@ -49,44 +49,44 @@ namespace ZALRELIN.Device.Connection {
                     // Enabling the device node takes 0.1 and the rest is shared evenly. With 3
                     // steps each gets (1 - 0.1) / 3 = 0.3. With none, the share is infinite but
                     // never used.
-                    double v = 1d;
+                    double weight = 1d;
 
                     ExecuteTask(device.DeviceNode.ChangeState(DeviceNodeStateChange.Enable), string.Empty, TaskStep.None, 0.1);
-                    v -= 0.1;
+                    weight -= 0.1;
 
-                    double percent = v / _package.SetupSteps.Length;
+                    double percent = weight / _package.SetupSteps.Length;
 
-                    int categroyIndex = 0;
+                    int stepIndex = 0;
 
                     // Cancellation is checked between steps. One successful step makes result
                     // true, and failures are logged and skipped.
-                    while (categroyIndex < _package.SetupSteps.Length && !IsCancelled) {
-                        DriverSetupStep categroy = _package.SetupSteps[categroyIndex];
-                        success = Loader(device, categroy, percent);
+                    while (stepIndex < _package.SetupSteps.Length && !IsCancelled) {
+                        DriverSetupStep step = _package.SetupSteps[stepIndex];
+                        success = Loader(device, step, percent);
 
                         if (success) {
                             result = true;
                         }
                         else {
-                            ConnectionDataCollector.Log(device.DeviceNode, LogLevel.INFO, "Install faild " + categroy.DriverFileName);
+                            ConnectionDataCollector.Log(device.DeviceNode, LogLevel.INFO, "Install faild " + step.DriverFileName);
                         }
 
-                        categroyIndex++;
+                        stepIndex++;
                     }
 
-                    IDeviceNodeInfo statusO = _connection.DeviceInfo.DeviceNode;
-                    IDeviceNodeInfo statusN = _connection.DeviceInfo.FindExpectInterface();
+                    IDeviceNodeInfo deviceNode = _connection.DeviceInfo.DeviceNode;
+                    IDeviceNodeInfo expectInterface = _connection.DeviceInfo.FindExpectInterface();
 
                     // The offline fix runs when either the device node or its expected interface
                     // is missing or failed to start. Its result replaces result.
-                    if (statusO.Status == DeviceNodeStatus.DeviceNotThere || statusO.Status == DeviceNodeStatus.FailedStart ||
-                        (statusN != null && (statusN.Status == DeviceNodeStatus.DeviceNotThere || statusN.Status == DeviceNodeStatus.FailedStart))) {
+                    if (deviceNode.Status == DeviceNodeStatus.DeviceNotThere || deviceNode.Status == DeviceNodeStatus.FailedStart ||
+                        (expectInterface != null && (expectInterface.Status == DeviceNodeStatus.DeviceNotThere || expectInterface.Status == DeviceNodeStatus.FailedStart))) {
                         result = ExecuteTask(_connection.FixOffline(false));
                     }
                 }
                 finally {
                     // The install state follows success, which holds the outcome of the last
-                    // category, while result reflects any success. The finally block runs on
+                    // step, while result reflects any success. The finally block runs on
                     // cancel and on exceptions as well.
                     device.DriverInstallState = success ? DeviceDriverInstallState.FinishInstall : DeviceDriverInstallState.FailedInstall;
                     _connection.EndPreventEvents(true);
@@ -97,26 +97,26 @@ namespace ZALRELIN.Device.Connection {
             return result;
         }
 
-        private bool Loader(IUSBDeviceBaseInfo device, DriverSetupStep categroy, double v) {
+        private bool Loader(IUSBDeviceBaseInfo device, DriverSetupStep step, double percent) {
             bool result = false;
             bool needStep = false;
 
             DeviceNodeStatus currentStatus = device.DeviceNode.Status;
-            DeviceNodeStatus orignalStatus = device.ExpectInterfaceStatus;
+            DeviceNodeStatus expectInterfaceStatus = device.ExpectInterfaceStatus;
             string uri = string.Empty;
 
             // Steps other than INF drivers always install, with an empty uri.
-            if (!categroy.IsInfDriver) {
+            if (!step.IsInfDriver) {
                 needStep = true;
-                result = LoaderCore(device, categroy, v, uri, needStep);
+                result = LoaderCore(device, step, percent, uri, needStep);
             }
-            else if (categroy.ForceInstall) {
+            else if (step.ForceInstall) {
                 // ForceInstall skips installation only when NotNeed is set, the current status
                 // is OK and the expected interface is found.
-                needStep = !(categroy.NotNeed && currentStatus == DeviceNodeStatus.OK &&
+                needStep = !(step.NotNeed && currentStatus == DeviceNodeStatus.OK &&
                              device.FindExpectInterface() != null);
                 uri = device.Id;
-                result = LoaderCore(device, categroy, v, uri, needStep);
+                result = LoaderCore(device, step, percent, uri, needStep);
             }
             else {
                 IDeviceNodeInfo instance = device.FindExpectInterface();
@@ -130,39 +130,39 @@ namespace ZALRELIN.Device.Connection {
 
                 if (instance != null) {
                     // Skipped only when NotNeed is set and the interface's status is OK.
-                    needStep = !(categroy.NotNeed && orignalStatus == DeviceNodeStatus.OK);
+                    needStep = !(step.NotNeed && expectInterfaceStatus == DeviceNodeStatus.OK);
                     uri = instance.Id;
                     if (device.DeviceNode == instance) {
                         if (instance.Status == DeviceNodeStatus.OK) {
                             // Sets NotNeed on the shared step object, so the flag persists for
                             // later use of the step.
-                            categroy.NotNeed = true;
+                            step.NotNeed = true;
                         }
                     }
 
-                    result = LoaderCore(device, categroy, v, instance.Id, needStep);
+                    result = LoaderCore(device, step, percent, instance.Id, needStep);
                 }
                 else {
-                    result = LoaderCore(device, categroy, v, string.Empty, true);
+                    result = LoaderCore(device, step, percent, string.Empty, true);
                 }
             }
 
             return result;
         }
 
-        private bool LoaderCore(IUSBDeviceBaseInfo device, DriverSetupStep categroy,
+        private bool LoaderCore(IUSBDeviceBaseInfo device, DriverSetupStep step,
                                 double percent, string relativeUri, bool needStep) {
             bool result;
 
             if (needStep) {
-                IAsyncTask installer = new DriverInstallerTask(_package, categroy, _handle, relativeUri,
+                IAsyncTask installer = new DriverInstallerTask(_package, step, _handle, relativeUri,
                     USBDriverManager.ConvertToDriverDBPlatform((AndroidOSPlatform)device.OSPlatform));
                 result = ExecuteTask(installer, string.Empty, TaskStep.None, percent);
 
                 // After a ForceInstall install, polls every 500 ms for up to 20 s while the
                 // expected interface's status stays Unknown. The TickCount difference is still correct
                 // when the counter wraps.
-                if (result && categroy.ForceInstall) {
+                if (result && step.ForceInstall) {
                     int count = Environment.TickCount;
                     while (Environment.TickCount - count < 20 * 1000 && device.ExpectInterfaceStatus == DeviceNodeStatus.Unknown) {
                         Sleep(500);

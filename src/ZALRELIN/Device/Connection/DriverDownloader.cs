@@ -34,11 +34,11 @@ namespace ZALRELIN.Device.Connection
 
         protected override bool OnWork(object state)
         {
-            IUSBDeviceBaseInfo keyBytePair = _Connection.DeviceInfo;
+            IUSBDeviceBaseInfo deviceInfo = _Connection.DeviceInfo;
             // The package lookup runs after this step is reported; a null result ends the task
             // with an error message and false.
             OnStepChanging(StringTable.Get(2200), TaskStep.SearchDriver);
-            _PackageInfo = USBDriverManager.GetGeneralDriverInfo(keyBytePair, _DeviceDriverType);
+            _PackageInfo = USBDriverManager.GetGeneralDriverInfo(deviceInfo, _DeviceDriverType);
 
             if (_PackageInfo == null)
             {
@@ -95,17 +95,17 @@ namespace ZALRELIN.Device.Connection
             if (success)
             {
                 _UpdateSource = new ResourceCopySync(_PackageInfo, _FileName, null, null);
-                bool success1 = ExecuteTask(_UpdateSource, string.Empty, TaskStep.Decompress,
+                bool extracted = ExecuteTask(_UpdateSource, string.Empty, TaskStep.Decompress,
                     _PackageInfo.Name, minValue);
 
-                if (!success1)
+                if (!extracted)
                 {
                     // A failed install removes what was prepared before the error message is set.
                     CancelTask(this);
                     this.ErrorMessage = StringTable.Get(2258); 
                 }
 
-                return success1;
+                return extracted;
             }
 
             // A failed download marks the folder for deletion when CancelTask runs.
@@ -115,9 +115,9 @@ namespace ZALRELIN.Device.Connection
         }
 
         public bool CancelTask(IAsyncTaskExecution task) {
-            bool success1 = true;
+            bool deleted = true;
             if (_UpdateSource != null)
-                success1 = _UpdateSource.DeleteExtractedFiles(task);
+                deleted = _UpdateSource.DeleteExtractedFiles(task);
 
             if (_DeleteDirectory)
             {
@@ -130,7 +130,7 @@ namespace ZALRELIN.Device.Connection
                     FileUtils.SafeDeleteDirectory(dir.FullName, false, 3);
                 }
             }
-            return success1;
+            return deleted;
         }
 
         public USBDriverInfo PackageInfo

@@ -231,11 +231,11 @@ namespace ZALRELIN.Device.Connection
 			}
 			void updateTask_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
 			{
-				int prc = m_percent + (int)Math.Round(m_prepareTotalWeight * e.ProgressPercentage);
+				int percent = m_percent + (int)Math.Round(m_prepareTotalWeight * e.ProgressPercentage);
 				// Progress is only ever reported upward, so the update task can never make the
 				// overall percentage go back.
-				if (prc > this.LastPercent) {
-					OnProgress(prc);
+				if (percent > this.LastPercent) {
+					OnProgress(percent);
 				}
 			}
 			private bool WaitUpdateTaskDoneIfExists()
@@ -301,14 +301,14 @@ namespace ZALRELIN.Device.Connection
 
 						// 快速连接判断驱动程序
 						IDeviceNodeInfo devNode = m_connection.DeviceInfo.DeviceNode;
-						IDeviceNodeInfo expectInterf = m_connection.DeviceInfo.FindExpectInterface();
+						IDeviceNodeInfo expectInterface = m_connection.DeviceInfo.FindExpectInterface();
 						// The quick repair is tried only on retries. If the node reports a driver
 						// error or needs a restart, the offline fix runs and, if it succeeds, the
 						// loop starts again.
 						if (devNode != null && tryTimes > 1) {
 							if (devNode.Status == DeviceNodeStatus.FailedStart
 							    || devNode.Status == DeviceNodeStatus.NeedRestart
-							    || expectInterf != null && expectInterf.Status == DeviceNodeStatus.FailedStart) {
+							    || expectInterface != null && expectInterface.Status == DeviceNodeStatus.FailedStart) {
 								Log("快速驱动程序修复False");
 								m_connection.Status = DeviceConnectionStatus.NeedReplug;
 								this.OnStepChanging(R.ConnStepRemoveAndPlugInDevice, TaskStep.ReplugDevice);

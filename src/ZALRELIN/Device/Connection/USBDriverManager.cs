@@ -24,12 +24,12 @@ namespace ZALRELIN.Device.Connection {
         static string lastSendInfoId;
         static WaitCallback sendNewDeviceInfoCallBack;
         static WaitCallback sendUnknownDeviceInfoCallBack;
-        static WaitCallback updateDrivierDBCallBack;
+        static WaitCallback updateDriverDBCallBack;
 
         public USBDriverManager() {
         }
 
-        static object blokerObj = new object();
+        static object blockerObj = new object();
 
         [SuppressMessage("Microsoft.Usage", "CA1806:DoNotIgnoreMethodResults", MessageId = "System.Int32.TryParse(System.String,System.Int32@)", Justification = "not null")]
         public static USBDriverInfo GetGeneralDriverInfo(IUSBDeviceBaseInfo deviceInfo, DeviceConnectPrepareStatus prepareStatus) {
@@ -215,7 +215,7 @@ namespace ZALRELIN.Device.Connection {
 
             CheckUpdateDriverDB();
 
-            lock (blokerObj) {
+            lock (blockerObj) {
                 using (Common.Data.SqliteHelper helper = DriverDBSqliteHelper) {
                     string sql = string.Format("select * from driver where device_pid='{0}' and use_os_version_flag<>2 " +
                          " and use_os_version<={1} and use_os_bits in (3,{2})", vid.ToString("X4"), osversion, osbits);
@@ -322,7 +322,7 @@ namespace ZALRELIN.Device.Connection {
         }
 
         public static string GetVenderDriverUrl(int vid) {
-            lock (blokerObj) {
+            lock (blockerObj) {
                 using (Common.Data.SqliteHelper helper = DriverDBSqliteHelper) {
                     string sql = string.Format(CultureInfo.InvariantCulture, "select * from driver_download_url where VID='{0}'", vid.ToString("X4"));
                     using (DataTable driverTable = helper.ExecuteDataTable(sql)) {
@@ -352,7 +352,7 @@ namespace ZALRELIN.Device.Connection {
             }
 
             try {
-                lock (blokerObj) {
+                lock (blockerObj) {
                     // search in history db
                     if (File.Exists(Configuration.BaseConfig.Instance.Drivers.DeviceHistoryPath)) {
                         using (Common.Data.SqliteHelper helper = new Common.Data.SqliteHelper(Configuration.BaseConfig.Instance.Drivers.DeviceHistoryPath,
@@ -455,10 +455,10 @@ namespace ZALRELIN.Device.Connection {
                 Trace.WriteLine("GetDeviceInfo: " + ex.ToString());
             }
 
-            return CreateUnknwonDeviceInfo(devinfo, string.Empty, string.Empty, string.Empty);
+            return CreateUnknownDeviceInfo(devinfo, string.Empty, string.Empty, string.Empty);
         }
 
-        private static USBDeviceBaseInfo CreateUnknwonDeviceInfo(DeviceNodeInfo devinfo, string deviceName, string smallIcon, string largeIcon) {
+        private static USBDeviceBaseInfo CreateUnknownDeviceInfo(DeviceNodeInfo devinfo, string deviceName, string smallIcon, string largeIcon) {
             if (string.IsNullOrEmpty(deviceName)) {
                 deviceName = Enum.GetName(typeof(AndroidVenderIds), devinfo.VID);
             }
@@ -485,9 +485,9 @@ namespace ZALRELIN.Device.Connection {
             string largeIcon = string.Empty;
             string getPhoneModelSql = "SELECT * FROM vid_icon_mapping WHERE VID='{0}'";
 
-            String vid2 = devinfo.VID.ToString("X4");
+            String vid = devinfo.VID.ToString("X4");
 
-            String vidModelSql = String.Format(getPhoneModelSql, vid2);
+            String vidModelSql = String.Format(getPhoneModelSql, vid);
             using (DataTable modeltable = helper.ExecuteDataTable(vidModelSql)) {
                 if (modeltable != null) {
                     if (modeltable.Rows.Count > 0) {
@@ -499,7 +499,7 @@ namespace ZALRELIN.Device.Connection {
                 }
             }
 
-            return CreateUnknwonDeviceInfo(devinfo, deviceName, smallIcon, largeIcon);
+            return CreateUnknownDeviceInfo(devinfo, deviceName, smallIcon, largeIcon);
         }
 
         internal static DriverDBPlatform ConvertToDriverDBPlatform(AndroidOSPlatform platform) {
@@ -575,7 +575,7 @@ namespace ZALRELIN.Device.Connection {
             }
         }
 
-        static void AltorDeviceHistoryDatabase(Common.Data.SqliteHelper helper, DataTable historyTable, String tableName) {
+        static void AlterDeviceHistoryDatabase(Common.Data.SqliteHelper helper, DataTable historyTable, String tableName) {
             if (!historyTable.Columns.Contains("large_icon")) {
                 providerAddNewColumn(helper, tableName, "large_icon");
             }
@@ -665,7 +665,7 @@ namespace ZALRELIN.Device.Connection {
             if (String.IsNullOrEmpty(manufacturer) || string.IsNullOrEmpty(modelid))
                 return;
 
-            lock (blokerObj) {
+            lock (blockerObj) {
                 DriverDBPlatform dbPlatform = ConvertToDriverDBPlatform(platform);
 
                 CreateDeviceHistoryDataBase();
@@ -684,7 +684,7 @@ namespace ZALRELIN.Device.Connection {
                         DataTable existsmodeltable = helper.ExecuteDataTable(isExistsSql, dev_id);
 
                         if (existsmodeltable != null) {
-                            AltorDeviceHistoryDatabase(helper, existsmodeltable, "device_history");
+                            AlterDeviceHistoryDatabase(helper, existsmodeltable, "device_history");
                         }
 
                         if (existsmodeltable == null || existsmodeltable.Rows.Count == 0) {
@@ -695,9 +695,9 @@ namespace ZALRELIN.Device.Connection {
                             SQLiteParameter androidplatform = new SQLiteParameter("@AndroidOSPlatform", (int)dbPlatform);
                             SQLiteParameter largeicon = new SQLiteParameter("@Large_icon", largeoicon);
                             SQLiteParameter smallicon1 = new SQLiteParameter("@Small_icon", smallicon);
-                            SQLiteParameter demo = new SQLiteParameter("@OtherInfo", displayName);
+                            SQLiteParameter otherinfo = new SQLiteParameter("@OtherInfo", displayName);
                             SQLiteParameter devicedisplayname1 = new SQLiteParameter("@device_display_name", devicedisplayname);
-                            helper.ExecuteNonQuery(insertsql, dev_id, vendername, devicename, model, androidplatform, largeicon, smallicon1, demo, devicedisplayname1);
+                            helper.ExecuteNonQuery(insertsql, dev_id, vendername, devicename, model, androidplatform, largeicon, smallicon1, otherinfo, devicedisplayname1);
                         }
                         else {
                             String updatesql = "update device_history set Manufacturer=@VenderName, CommonName=@DeviceName, modelid=@Model, AndroidOSPlatform=@AndroidOSPlatform, large_icon=@Large_icon, small_icon=@Small_icon,OtherInfo=@OtherInfo, device_display_name=@device_display_name where Device_IID=@dev_id";
@@ -707,9 +707,9 @@ namespace ZALRELIN.Device.Connection {
                             SQLiteParameter androidplatform2 = new SQLiteParameter("@AndroidOSPlatform", (int)dbPlatform);
                             SQLiteParameter largeicon2 = new SQLiteParameter("@Large_icon", largeoicon);
                             SQLiteParameter smallicon2 = new SQLiteParameter("@Small_icon", smallicon);
-                            SQLiteParameter demo2 = new SQLiteParameter("@OtherInfo", displayName);
+                            SQLiteParameter otherinfo2 = new SQLiteParameter("@OtherInfo", displayName);
                             SQLiteParameter devicedisplayname2 = new SQLiteParameter("@device_display_name", devicedisplayname);
-                            helper.ExecuteNonQuery(updatesql, vendername1, devicename2, model2, androidplatform2, largeicon2, smallicon2, demo2, devicedisplayname2, dev_id);
+                            helper.ExecuteNonQuery(updatesql, vendername1, devicename2, model2, androidplatform2, largeicon2, smallicon2, otherinfo2, devicedisplayname2, dev_id);
                         }
                     }
                 }
@@ -788,23 +788,23 @@ namespace ZALRELIN.Device.Connection {
       
         public static bool SendUnknownDeviceInfo(IDeviceBaseInfo deviceInfo, string email, string comment, bool sync) {
             if (sync) {
-                return SendUnkownDeviceInfoCallBack(deviceInfo, email, comment);
+                return SendUnknownDeviceInfoCallBack(deviceInfo, email, comment);
             }
             else {
                 if (sendUnknownDeviceInfoCallBack == null) {
-                    sendUnknownDeviceInfoCallBack = SendUnkownDeviceInfoCallBack;
+                    sendUnknownDeviceInfoCallBack = SendUnknownDeviceInfoCallBack;
                 }
                 ThreadPool.QueueUserWorkItem(sendUnknownDeviceInfoCallBack, Tuple.Create(deviceInfo, email, comment));
                 return false;
             }
         }
 
-        static void SendUnkownDeviceInfoCallBack(object state) {
+        static void SendUnknownDeviceInfoCallBack(object state) {
             Tuple<IDeviceBaseInfo, string, string> report = (Tuple<IDeviceBaseInfo, string, string>)state;
-            SendUnkownDeviceInfoCallBack(report.Item1, report.Item2, report.Item3);
+            SendUnknownDeviceInfoCallBack(report.Item1, report.Item2, report.Item3);
         }
 
-        static bool SendUnkownDeviceInfoCallBack(IDeviceBaseInfo deviceInfo, string email, string comment) {
+        static bool SendUnknownDeviceInfoCallBack(IDeviceBaseInfo deviceInfo, string email, string comment) {
             try {
                 HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(Configuration.BaseConfig.Instance.Drivers.SendUnknownDeviceUrl);
                 request.Method = "POST";
@@ -837,7 +837,7 @@ namespace ZALRELIN.Device.Connection {
         }
 
         public static DeviceBaseInfo FindDeviceInfoByModel(string manufacturer, string model) {
-            lock (blokerObj) {
+            lock (blockerObj) {
                 using (Common.Data.SqliteHelper helper = DriverDBSqliteHelper) {
                     DataTable modeltable;
                     string sql = "SELECT * from driver_device WHERE model =@Model";
@@ -887,7 +887,7 @@ namespace ZALRELIN.Device.Connection {
         }
 
         public static DataTable GetManufacturers() {
-            lock (blokerObj) {
+            lock (blockerObj) {
                 using (Common.Data.SqliteHelper helper = DriverDBSqliteHelper) {
                     string sql = "SELECT DISTINCT Manufacturer FROM driver_device ORDER BY Manufacturer";
                     return helper.ExecuteDataTable(sql);
@@ -896,7 +896,7 @@ namespace ZALRELIN.Device.Connection {
         }
 
         public static DataTable GetPhoneModels() {
-            lock (blokerObj) {
+            lock (blockerObj) {
                 using (Common.Data.SqliteHelper helper = DriverDBSqliteHelper) {
                     string sql = "SELECT Model FROM driver_device WHERE Catetory = 'Phone' union SELECT ProductName FROM driver_product_data WHERE Category = 'Mobile Phone' ORDER BY Model";
                     return helper.ExecuteDataTable(sql);
@@ -904,7 +904,7 @@ namespace ZALRELIN.Device.Connection {
             }
         }
 
-        static void UpdateDrivierDBCallBack(object state) {
+        static void UpdateDriverDBCallBack(object state) {
             string localVersion = DriverDBVersion;
             string newVersion = Common.HttpHelper.Instance.Get(Configuration.BaseConfig.Instance.Drivers.DriverVersionURL, 10000);
             if (!String.IsNullOrEmpty(newVersion)) {               
@@ -955,14 +955,14 @@ namespace ZALRELIN.Device.Connection {
 
         public static void CheckUpdateDriverDB() {
             if (!needCheckUpdateDriverDB) {
-                lock (blokerObj) {
+                lock (blockerObj) {
                     if (!isUpdatingDriverDB) {
                         if (Configuration.BaseConfig.Instance.Drivers.AutoUpdateDriverDB) {
                             isUpdatingDriverDB = true;
-                            if (updateDrivierDBCallBack == null) {
-                                updateDrivierDBCallBack = UpdateDrivierDBCallBack;
+                            if (updateDriverDBCallBack == null) {
+                                updateDriverDBCallBack = UpdateDriverDBCallBack;
                             }
-                            ThreadPool.QueueUserWorkItem(updateDrivierDBCallBack);
+                            ThreadPool.QueueUserWorkItem(updateDriverDBCallBack);
 
                         }
                     }
@@ -992,7 +992,7 @@ namespace ZALRELIN.Device.Connection {
                 FileInfo tempFile = new FileInfo(tempDBFile);
                 if (tempFile.Exists) {
                     try {
-                        lock(blokerObj) {
+                        lock(blockerObj) {
                             tempFile.CopyTo(dataPath, true);
                             tempFile.Delete();
                             hasNewDriverDbData = false;
@@ -1010,7 +1010,7 @@ namespace ZALRELIN.Device.Connection {
 
             if (!File.Exists(dataPath)) {
                 if (File.Exists(oldPath)) {
-                    lock (blokerObj) {
+                    lock (blockerObj) {
                         File.Copy(oldPath, dataPath, true);
                         File.SetAttributes(dataPath, FileAttributes.Normal);
                     }
@@ -1029,7 +1029,7 @@ namespace ZALRELIN.Device.Connection {
 
         public static string DriverDBVersion {
             get {
-                lock (blokerObj) {
+                lock (blockerObj) {
                     using (Common.Data.SqliteHelper driverHelper = DriverDBSqliteHelper) {
                         try {
                             String versionSql = @"select version from driver_version";
