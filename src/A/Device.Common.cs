@@ -839,16 +839,16 @@ namespace A
     }
     public class ConnectionStateChangedEventArgs : global::System.EventArgs
     {
-        private KGK task;
+        private global::ZALRELIN.Device.IAsyncTaskExecution task;
         private ConnectionState state;
         private ConnectReason reason;
-        public ConnectionStateChangedEventArgs(KGK task, ConnectionState state, ConnectReason reason)
+        public ConnectionStateChangedEventArgs(global::ZALRELIN.Device.IAsyncTaskExecution task, ConnectionState state, ConnectReason reason)
         {
             this.task = task;
             this.state = state;
             this.reason = reason;
         }
-        public KGK Task
+        public global::ZALRELIN.Device.IAsyncTaskExecution Task
         {
             get
             {
@@ -880,16 +880,16 @@ namespace A
     }
     public class ConnectionStatusEventArgs : global::System.EventArgs
     {
-        private KGK task;
+        private global::ZALRELIN.Device.IAsyncTaskExecution task;
         private ConnectionState state;
         private bool succeeded;
-        public ConnectionStatusEventArgs(KGK task, ConnectionState state, bool succeeded)
+        public ConnectionStatusEventArgs(global::ZALRELIN.Device.IAsyncTaskExecution task, ConnectionState state, bool succeeded)
         {
             this.task = task;
             this.state = state;
             this.succeeded = succeeded;
         }
-        public KGK Task
+        public global::ZALRELIN.Device.IAsyncTaskExecution Task
         {
             get
             {
@@ -916,18 +916,18 @@ namespace A
     /// </summary>
     public class ConnectionStepEventArgs : global::System.ComponentModel.CancelEventArgs
     {
-        private AGK task;
+        private global::ZALRELIN.Device.IAsyncTask task;
         private string title;
         private global::ZALRELIN.Device.ConnectionStep step;
         private string description;
-        public ConnectionStepEventArgs(AGK task, string title, global::ZALRELIN.Device.ConnectionStep step, string description)
+        public ConnectionStepEventArgs(global::ZALRELIN.Device.IAsyncTask task, string title, global::ZALRELIN.Device.ConnectionStep step, string description)
         {
             this.task = task;
             this.title = title;
             this.step = step;
             this.description = description;
         }
-        public AGK Task
+        public global::ZALRELIN.Device.IAsyncTask Task
         {
             get
             {
@@ -1181,7 +1181,7 @@ namespace A
             get;
         }
         void Refresh(bool recursive);
-        AGK Execute(DeviceNodeAction action);
+        global::ZALRELIN.Device.IAsyncTask Execute(DeviceNodeAction action);
         bool Reset(PortResetKind kind);
         bool Matches(global::System.Guid classGuid, int vendorId, int productId, int revision);
         bool Matches(int vendorId, int productId, int revision);
@@ -1382,9 +1382,9 @@ namespace A
         Force = 1,
     }
     /// <summary> Delegates for asynchronous device search event handler. </summary>
-    public delegate void DeviceSearchCompletedHandler(KGK parentTask, global::System.Collections.Generic.IList<IDeviceCandidate> list);
+    public delegate void DeviceSearchCompletedHandler(global::ZALRELIN.Device.IAsyncTaskExecution parentTask, global::System.Collections.Generic.IList<IDeviceCandidate> list);
     /// <summary> Delegate for probing a device at an address. </summary>
-    public delegate JGK ConnectionProbeHandler(DevicePlatform osplatform, string address, string argument2, global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
+    public delegate global::ZALRELIN.Device.IAsyncTaskControl ConnectionProbeHandler(DevicePlatform osplatform, string address, string argument2, global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
     public enum DeviceCategory
     {
         Unknown = 0,
@@ -1431,15 +1431,15 @@ namespace A
             get;
         }
         ConnectionCapabilities GetCapabilities();
-        AGK Connect(ConnectReason reason, nint owner, ConnectOptions options, global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
+        global::ZALRELIN.Device.IAsyncTask Connect(ConnectReason reason, nint owner, ConnectOptions options, global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
         void Disconnect();
-        AGK Reboot(RebootTarget target, ConnectOptions options, global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
-        AGK Authorize(global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
-        AGK Unlock(global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
-        AGK Reset(PortResetKind kind, global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
-        AGK SwitchMode(ConnectionMode mode, global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
-        AGK ConnectWireless(global::System.Net.IPEndPoint endPoint, global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
-        AGK InstallDaemon(global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
+        global::ZALRELIN.Device.IAsyncTask Reboot(RebootTarget target, ConnectOptions options, global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
+        global::ZALRELIN.Device.IAsyncTask Authorize(global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
+        global::ZALRELIN.Device.IAsyncTask Unlock(global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
+        global::ZALRELIN.Device.IAsyncTask Reset(PortResetKind kind, global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
+        global::ZALRELIN.Device.IAsyncTask SwitchMode(ConnectionMode mode, global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
+        global::ZALRELIN.Device.IAsyncTask ConnectWireless(global::System.Net.IPEndPoint endPoint, global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
+        global::ZALRELIN.Device.IAsyncTask InstallDaemon(global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
     }
     public enum DeviceErrorReason
     {
@@ -1562,7 +1562,7 @@ namespace A
             set;
         }
         event global::System.EventHandler Changed;
-        AGK LoadDetails(global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
+        global::ZALRELIN.Device.IAsyncTask LoadDetails(global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
     }
     [global::System.Flags]
     public enum InfoFields
@@ -1682,15 +1682,15 @@ namespace A
         {
             get;
         }
-        AGK StartMonitoring(bool includeWireless, global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
-        AGK StopMonitoring(global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
+        global::ZALRELIN.Device.IAsyncTask StartMonitoring(bool includeWireless, global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
+        global::ZALRELIN.Device.IAsyncTask StopMonitoring(global::ZALRELIN.Device.SyncCompletedHandler completed, object userState);
         bool RegisterWindow(global::System.Runtime.InteropServices.HandleRef window);
         void ProcessMessage(int message, nint wParam, nint lParam);
     }
     /// <summary> Interface for device connections. </summary>
     public interface IDeviceInfoConnection : IDeviceConnection, global::System.IDisposable, global::System.IServiceProvider, global::System.ComponentModel.Design.IServiceContainer, IDeviceConnectionEvents, IRefreshable, IServiceState
     {
-        AGK InstallDriver(bool force);
+        global::ZALRELIN.Device.IAsyncTask InstallDriver(bool force);
         /// <summary>
         /// This hides IDeviceConnection.Device with the more specific IDeviceInfo. Callers that
         /// hold the base interface still get an IDeviceIdentity.
