@@ -144,7 +144,7 @@ namespace A
     internal sealed class CDB
     {
         /// <summary>
-        /// Passed as the final argument to ZL in ConnectRequest.
+        /// A typed null, passed as a task's user state.
         /// </summary>
         internal static object I;
     }

@@ -1,30 +1,35 @@
+using ZALRELIN.Device;
+using ZALRELIN.Device.Connection;
+
 namespace A
 {
     /// <summary>
     /// Callback signature for starting a connection to an address on a given platform, with
     /// completion reported through the handler.
     /// </summary>
-    public delegate ZJN NUQ(HOB osplatform, string address, string argument2, ZALRELIN.Device.SyncCompletedHandler completed, object userState);
+    public delegate IAsyncTaskControl AddWirelessConnectionHandler(MobilePlatformID osplatform, string address,
+        string argument2, ZALRELIN.Device.SyncCompletedHandler completed, object userState);
 
     internal sealed class ALB
     {
         /// <summary>
-        /// Hard cast; throws InvalidCastException when the object is not an ODB.
+        /// Hard cast; throws InvalidCastException when the object is not a
+        /// ConnectionStepChangedEventHandler.
         /// </summary>
-        internal static ODB I(object I)
+        internal static ConnectionStepChangedEventHandler I(object I)
         {
-            return (ODB)I;
+            return (ConnectionStepChangedEventHandler)I;
         }
     }
 
     internal sealed class BLB
     {
         /// <summary>
-        /// Soft cast; returns null when the object is not a DPB.
+        /// Soft cast; returns null when the object is not an IUSBDeviceBaseInfo.
         /// </summary>
-        internal static DPB I(object I)
+        internal static IUSBDeviceBaseInfo I(object I)
         {
-            return I as DPB;
+            return I as IUSBDeviceBaseInfo;
         }
     }
 
@@ -41,9 +46,9 @@ namespace A
         /// <summary>
         /// Allocates an array of the given length; a negative length throws.
         /// </summary>
-        internal static MDB[] I(int I)
+        internal static DriverSetupStep[] I(int I)
         {
-            return new MDB[I];
+            return new DriverSetupStep[I];
         }
     }
 
@@ -76,19 +81,19 @@ namespace A
 
     internal sealed class HLB
     {
-        internal static XJN I;
+        internal static IAsyncTask I;
     }
 
     internal sealed class ILB
     {
-        internal static DUQ I;
+        internal static ConnectionDataCollector I;
     }
 
     internal sealed class JLB
     {
-        internal static UUQ I(object I)
+        internal static DeviceShutdowningEventHandler I(object I)
         {
-            return (UUQ)I;
+            return (DeviceShutdowningEventHandler)I;
         }
     }
 
@@ -97,7 +102,7 @@ namespace A
         /// <summary>
         /// Converts the length to nuint; throws NullReferenceException on a null array.
         /// </summary>
-        internal static nuint I(MDB[] I)
+        internal static nuint I(DriverSetupStep[] I)
         {
             return (nuint)I.Length;
         }
@@ -110,9 +115,9 @@ namespace A
 
     internal sealed class MLB
     {
-        internal static WDB I(object I)
+        internal static DeviceConnectionEventHandler I(object I)
         {
-            return (WDB)I;
+            return (DeviceConnectionEventHandler)I;
         }
     }
 
@@ -145,7 +150,7 @@ namespace A
 
     internal sealed class QLB
     {
-        internal static GOB I;
+        internal static IDeviceNodeInfo I;
     }
 
     internal sealed class RLB
@@ -158,17 +163,17 @@ namespace A
 
     internal sealed class SLB
     {
-        internal static HUQ I(object I)
+        internal static IUSBDeviceConnection I(object I)
         {
-            return I as HUQ;
+            return I as IUSBDeviceConnection;
         }
     }
 
     internal sealed class TLB
     {
-        internal static BDB I(object I)
+        internal static DeviceConnectingEventHandler I(object I)
         {
-            return (BDB)I;
+            return (DeviceConnectingEventHandler)I;
         }
     }
 
@@ -217,10 +222,10 @@ namespace A
 
     internal sealed class YLB
     {
-        internal static YMN I(object I)
+        internal static AsyncTask I(object I)
         {
             // Returns null rather than throwing on a mismatched type.
-            return I as YMN;
+            return I as AsyncTask;
         }
     }
 
