@@ -30,17 +30,17 @@ namespace DeviceConnection {
         /// script, .gz runs the setup program, and anything else is run directly.
         /// </summary>
         protected override bool OnExecute(object state) {
-            bool alloed = true;
+            bool installed = true;
             FileInfo fileInfo = new FileInfo(_category.File);
             String ext = fileInfo.Extension.ToLower();
 
             switch (ext) {
-                case ".zip": alloed = InstallPackage(_relativeRootUri); break;
-                case ".gz": alloed = RunSetup(_relativeRootUri); break;
-                default: alloed = RunFile(_relativeRootUri); break;
+                case ".zip": installed = InstallPackage(_relativeRootUri); break;
+                case ".gz": installed = RunSetup(_relativeRootUri); break;
+                default: installed = RunFile(_relativeRootUri); break;
             }
 
-            return alloed;
+            return installed;
         }
 
         private void ApplyMappingFile() {
@@ -108,8 +108,7 @@ namespace DeviceConnection {
             string file = Path.Combine(RootPath, _category.File);
             // The format receives the package file as {0} and the arguments as {1}.
             IAsyncTask task = ScriptIOHelper.RunProgram(_handle, StringTable.Get(2472), string.Format(StringTable.Get(2495), file, arguments));
-            bool result = CreateStep(task);
-            return result;
+            return CreateStep(task);
         }
 
         public DriverPackage Package {

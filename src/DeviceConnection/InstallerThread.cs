@@ -41,8 +41,8 @@ namespace DeviceConnection
                     double initialControl = 1.0;
 
                     // a 10% of work for the initialization
-                    bool didSucceed = this.SendProgressAndCheckCancel(Path.GetFullPath(driversLocation),
-                                                                      String.Empty, PostMessageParam.Start, 0.1);
+                    this.SendProgressAndCheckCancel(Path.GetFullPath(driversLocation),
+                                                    String.Empty, PostMessageParam.Start, 0.1);
                     initialControl = initialControl - 0.1;
                     // The remaining 90% of progress is split evenly over the packages. For
                     // example, 3 packages give 0.9 / 3 = 0.3 each.
@@ -101,9 +101,9 @@ namespace DeviceConnection
 
                     // Placed in finally so devices are re-enabled and completion is reported even
                     // after an exception or cancellation.
-                    bool wereEnabled = this.m_owner.EnableDevices(true);
-                    bool resolved = this.SendStatusAndCheckCancel(StringResources.LogResourceCollectionResolved,
-                                                                  PostMessageParam.ResourceActionCompleted);
+                    this.m_owner.EnableDevices(true);
+                    this.SendStatusAndCheckCancel(StringResources.LogResourceCollectionResolved,
+                                                  PostMessageParam.ResourceActionCompleted);
                 }
             }
             return ret;
