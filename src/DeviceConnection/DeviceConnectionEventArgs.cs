@@ -16,7 +16,8 @@ namespace DeviceConnection
 
 		private A.DeviceConnectionToStatus toStatus;
 
-		public DeviceConnectionEventArgs(IAsyncTaskExecution task, A.DeviceConnectionStatus status, A.DeviceConnectionToStatus toStatus)
+		public DeviceConnectionEventArgs(IAsyncTaskExecution task, A.DeviceConnectionStatus status,
+			A.DeviceConnectionToStatus toStatus)
 		{
 			this.task = task;
 			this.status = status;

@@ -12,7 +12,8 @@ namespace DeviceConnection
 	/// USB device that connects through a staged task and tracks the driver task in progress.
 	/// </summary>
 	public abstract class USBDeviceConnection : A.DeviceConnection, A.IUSBDeviceConnection, A.IDeviceConnection, IDisposable,
-		IServiceProvider, IServiceContainer, A.IDeviceConnectionEvents, A.IDeviceConnectionEventsPreventing, A.IDeviceConnectionRebootPreventing
+		IServiceProvider, IServiceContainer, A.IDeviceConnectionEvents, A.IDeviceConnectionEventsPreventing,
+		A.IDeviceConnectionRebootPreventing
 	{
 		private IAsyncTask activeDriverTask;
 
@@ -118,15 +119,16 @@ namespace DeviceConnection
 		/// </summary>
 		public virtual bool DriverInitialize(IAsyncTaskExecution parentTask, bool installSuccess)
 		{
-			if (parentTask != null && !IsReady && Status != A.DeviceConnectionStatus.NeedDrivers && Status != A.DeviceConnectionStatus.NeedUpdateDrivers)
+			if (parentTask != null && !IsReady && Status != A.DeviceConnectionStatus.NeedDrivers
+				&& Status != A.DeviceConnectionStatus.NeedUpdateDrivers)
 			{
 				parentTask.OnStepChanging(StringTable.Get(2181), TaskStep.DeviceConnectionExec);
 			}
 			return true;
 		}
 
-		public override AsyncTask GetBeginConnectTask(A.DeviceConnectionToStatus toStatus, IntPtr wndOwner, A.ConnectionOptions options, SyncCompletedHandler completed,
-			object userState)
+		public override AsyncTask GetBeginConnectTask(A.DeviceConnectionToStatus toStatus, IntPtr wndOwner,
+			A.ConnectionOptions options, SyncCompletedHandler completed, object userState)
 		{
 			return new USBConnectTask(this, toStatus, wndOwner, options, completed, userState);
 		}
@@ -177,8 +179,8 @@ namespace DeviceConnection
 
 			private AsyncTask driverTask;
 
-			public USBConnectTask(USBDeviceConnection connection, A.DeviceConnectionToStatus toStatus, IntPtr wndOwner, A.ConnectionOptions options, SyncCompletedHandler completed,
-				object userState)
+			public USBConnectTask(USBDeviceConnection connection, A.DeviceConnectionToStatus toStatus, IntPtr wndOwner,
+				A.ConnectionOptions options, SyncCompletedHandler completed, object userState)
 				: base(completed, userState)
 			{
 				device = connection;
@@ -345,7 +347,8 @@ namespace DeviceConnection
 						base.OnStepChanged(0.1);
 						bool skipDrivers = (options & A.ConnectionOptions.SkipDrivers) == A.ConnectionOptions.SkipDrivers;
 						Log(StringTable.Get(9499) + skipDrivers.ToString());
-						if (!base.IsCancelled && (capabilities & A.DeviceConnectPrepareStatus.DeviceInterfaceOk) != A.DeviceConnectPrepareStatus.DeviceInterfaceOk)
+						if (!base.IsCancelled
+							&& (capabilities & A.DeviceConnectPrepareStatus.DeviceInterfaceOk) != A.DeviceConnectPrepareStatus.DeviceInterfaceOk)
 						{
 							ConnectionDataCollector.SetStepInfo(device, ConnectionDataCollectorKeys.Step_USBDebug, 0, StringTable.Get(9528));
 							device.Status = A.DeviceConnectionStatus.NeedDebuggingMode;
@@ -388,7 +391,9 @@ namespace DeviceConnection
 						}
 						if (!base.IsCancelled && !skipDrivers)
 						{
-							if (device.Status != A.DeviceConnectionStatus.Offline && (capabilities & A.DeviceConnectPrepareStatus.AllWareOk) != A.DeviceConnectPrepareStatus.AllWareOk && node != null && node.IsAvailable)
+							if (device.Status != A.DeviceConnectionStatus.Offline
+								&& (capabilities & A.DeviceConnectPrepareStatus.AllWareOk) != A.DeviceConnectPrepareStatus.AllWareOk
+								&& node != null && node.IsAvailable)
 							{
 								device.Status = A.DeviceConnectionStatus.NeedDrivers;
 								// The driver install runs in the background with half the progress
@@ -410,7 +415,8 @@ namespace DeviceConnection
 						}
 						// The loop ends when capabilities stayed the same, debugging is on and no
 						// driver update is pending.
-						if (device.Status != A.DeviceConnectionStatus.NeedUpdateDrivers && device.ConnectPrepareCheck() == capabilities && (capabilities & A.DeviceConnectPrepareStatus.DeviceInterfaceOk) == A.DeviceConnectPrepareStatus.DeviceInterfaceOk)
+						if (device.Status != A.DeviceConnectionStatus.NeedUpdateDrivers && device.ConnectPrepareCheck() == capabilities
+							&& (capabilities & A.DeviceConnectPrepareStatus.DeviceInterfaceOk) == A.DeviceConnectPrepareStatus.DeviceInterfaceOk)
 						{
 							break;
 						}
