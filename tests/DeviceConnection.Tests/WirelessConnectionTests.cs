@@ -123,6 +123,22 @@ namespace DeviceConnection.Tests
         }
 
         [Fact]
+        public void BeginConnectFromCompletedCallback_CallsItsCallback()
+        {
+            WirelessConnection connection = CreateConnection();
+            ManualResetEventSlim secondCalled = new ManualResetEventSlim();
+            object secondState = null;
+            SyncCompletedHandler second = (s, e) => { secondState = e.UserState; secondCalled.Set(); };
+            SyncCompletedHandler first = (s, e) => connection.BeginConnect(DeviceConnectionToStatus.Online,
+                IntPtr.Zero, ConnectionOptions.None, second, "second");
+
+            connection.BeginConnect(DeviceConnectionToStatus.Online, IntPtr.Zero, ConnectionOptions.None, first, "first");
+
+            Assert.True(secondCalled.Wait(Timeout));
+            Assert.Equal("second", secondState);
+        }
+
+        [Fact]
         public void CancelConnect_StopsRunningConnect()
         {
             WirelessConnection connection = CreateConnection();

@@ -27,6 +27,11 @@ namespace ZALRELIN.Device
             new List<KeyValuePair<SyncCompletedHandler, object>>();
 
         /// <summary>
+        /// Whether OnCompleted has taken the callbacks; one added after that is called at once
+        /// </summary>
+        private bool completedTaken;
+
+        /// <summary>
         /// Sub-tasks being run through ExecuteTask
         /// </summary>
         private readonly List<AsyncTask> children = new List<AsyncTask>();
@@ -241,9 +246,18 @@ namespace ZALRELIN.Device
         {
             if (completed != null)
             {
+                bool taken;
                 lock (syncRoot)
                 {
-                    completedHandlers.Add(new KeyValuePair<SyncCompletedHandler, object>(completed, userState));
+                    taken = completedTaken;
+                    if (!taken)
+                    {
+                        completedHandlers.Add(new KeyValuePair<SyncCompletedHandler, object>(completed, userState));
+                    }
+                }
+                if (taken)
+                {
+                    completed(this, new SyncCompletedEventArgs(this, userState));
                 }
             }
         }
@@ -447,6 +461,7 @@ namespace ZALRELIN.Device
             lock (syncRoot)
             {
                 callbacks = completedHandlers.ToArray();
+                completedTaken = true;
             }
             foreach (KeyValuePair<SyncCompletedHandler, object> callback in callbacks)
             {
