@@ -27,11 +27,6 @@ namespace ZALRELIN.Device
             new List<KeyValuePair<SyncCompletedHandler, object>>();
 
         /// <summary>
-        /// Whether OnCompleted has taken the callbacks; one added after that is called at once
-        /// </summary>
-        private bool completedTaken;
-
-        /// <summary>
         /// Sub-tasks being run through ExecuteTask
         /// </summary>
         private readonly List<AsyncTask> children = new List<AsyncTask>();
@@ -249,7 +244,8 @@ namespace ZALRELIN.Device
                 bool taken;
                 lock (syncRoot)
                 {
-                    taken = completedTaken;
+                    // Once completed, OnCompleted has taken or is taking the callbacks: a late one is called here.
+                    taken = state == AsyncTaskState.Completed;
                     if (!taken)
                     {
                         completedHandlers.Add(new KeyValuePair<SyncCompletedHandler, object>(completed, userState));
@@ -461,7 +457,6 @@ namespace ZALRELIN.Device
             lock (syncRoot)
             {
                 callbacks = completedHandlers.ToArray();
-                completedTaken = true;
             }
             foreach (KeyValuePair<SyncCompletedHandler, object> callback in callbacks)
             {
